@@ -176,7 +176,7 @@ public class VelroTroECUInterface_001
     {
         get
         {
-            return (ConfigurationDataLayout_001)VelrotroInteropServices.BytesToStruct(eepromCopy, typeof(ConfigurationDataLayout_001));
+            return (ConfigurationDataLayout_001)VelroTroInteropServices.BytesToStruct(eepromCopy, typeof(ConfigurationDataLayout_001));
         }
     }
     public UInt32 GetPacketCount { get { return packetCount; } }

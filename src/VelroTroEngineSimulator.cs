@@ -4,21 +4,21 @@ using UnityEngine;
 /// Produces one simulated telemetry reading per SimulateEngine call, reusing the same packet object
 /// each time.
 /// </summary>
-public class VelroTroEngineSimulator {
+public class VelroTroEngineSimulator_001 {
 
-	public USARTLiveDataPacket packet;
+	public USARTLiveDataPacket_001 packet;
 	private bool simEngineAccel = false;
 	private bool simMAPIncreasing = false;
 	private byte clnt = 0;
 
-	public VelroTroEngineSimulator () {
-		packet = new USARTLiveDataPacket ();
+	public VelroTroEngineSimulator_001 () {
+		packet = new USARTLiveDataPacket_001 ();
 		packet.analogue_values = new byte[8];
 		packet.sensor_values = new ushort[8];
 		packet.sensor_values [3] = 1000;
 	}
 
-	public USARTLiveDataPacket SimulateEngine() {
+	public USARTLiveDataPacket_001 SimulateEngine() {
 
 		// Randomly toggle the direction of the MAP
 		if (Random.Range (0, 7000) > 6950) {

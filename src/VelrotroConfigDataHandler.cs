@@ -151,7 +151,7 @@ public static class VelrotroConfigDataHandler
             return false;
         }
 
-        System.IO.File.WriteAllBytes(path, VelrotroInteropServices.StructToBytes(activeConfigData));
+        System.IO.File.WriteAllBytes(path, VelroTroInteropServices.StructToBytes(activeConfigData));
         return true;
     }
 

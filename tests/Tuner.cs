@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+/// <summary>
+/// Runs the start (example/) in a working folder of its own and talks to it in typed lines, as a
+/// person at the keyboard would; optionally with socat and the ECU stand-in on a pty.
+/// </summary>
+public sealed class Tuner : IDisposable
+{
+	public static readonly string RepositoryRoot = FindRoot();
+	public readonly string Folder = Directory.CreateTempSubdirectory("tuner").FullName;
+	readonly List<Process> helpers = new List<Process>();
+	readonly BlockingCollection<string> output = new BlockingCollection<string>();
+	public readonly List<string> Transcript = new List<string>();
+	Process tuner;
+
+	static string FindRoot()
+	{
+		string dir = AppContext.BaseDirectory;
+		while (!File.Exists(Path.Combine(dir, "Tuner.slnx"))) dir = Path.GetDirectoryName(dir);
+		return dir;
+	}
+
+	static string Built(string project, string dll)
+	{
+		return new[] { "Debug", "Release" }.Select(c => Path.Combine(RepositoryRoot, project, "bin", c, "net10.0", dll)).First(File.Exists);
+	}
+
+	public Tuner()
+	{
+		Directory.CreateDirectory(Path.Combine(Folder, "Assets", "Resources"));
+		File.Copy(Path.Combine(RepositoryRoot, "Assets", "Resources", "Sample.augee"), Path.Combine(Folder, "Assets", "Resources", "Sample.augee"));
+	}
+
+	public string PathOf(string name) { return Path.Combine(Folder, name); }
+	public void Write(string name, string text) { File.WriteAllText(PathOf(name), text); }
+	public string Read(string name) { return File.ReadAllText(PathOf(name)); }
+
+	Process Spawn(string file, params string[] args)
+	{
+		ProcessStartInfo info = new ProcessStartInfo(file) { WorkingDirectory = Folder, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
+		foreach (string a in args) info.ArgumentList.Add(a);
+		return Process.Start(info);
+	}
+
+	/// <summary>socat's pty pair (the tuner's end named \\.\ecu) and the ECU stand-in on the other end.</summary>
+	public void StartEcu(string image = null)
+	{
+		File.Copy(image ?? Path.Combine(Folder, "Assets", "Resources", "Sample.augee"), PathOf("ecu.augee"), true);
+		helpers.Add(Spawn("socat", "pty,raw,echo=0,link=\\\\\\\\.\\\\ecu", "pty,raw,echo=0,link=ecu-device"));
+		for (int i = 0; i < 100 && !File.Exists(PathOf("ecu-device")); i++) Thread.Sleep(20);
+		StartEcuDevice();
+		Write("PlayerPrefs.txt", "COMPORT=ecu\n");
+	}
+
+	public Process EcuDevice;
+	public void StartEcuDevice()
+	{
+		EcuDevice = Spawn("dotnet", Built("stubs/EcuDevice", "EcuDevice.dll"), "ecu-device", "ecu.augee");
+		helpers.Add(EcuDevice);
+		Thread.Sleep(400);
+	}
+
+	public void StopEcuDevice() { EcuDevice.Kill(); EcuDevice.WaitForExit(); }
+
+	public void Start(bool editor = false)
+	{
+		tuner = editor ? Spawn("dotnet", Built("example", "example.dll"), "--editor") : Spawn("dotnet", Built("example", "example.dll"));
+		Thread reader = new Thread(() =>
+		{
+			string line;
+			while ((line = tuner.StandardOutput.ReadLine()) != null) output.Add(line);
+			output.CompleteAdding();
+		});
+		reader.IsBackground = true;
+		reader.Start();
+	}
+
+	public void Send(string line) { tuner.StandardInput.WriteLine(line); tuner.StandardInput.Flush(); }
+
+	/// <summary>Reads printed lines until one contains text; fails after the timeout.</summary>
+	public string WaitFor(string text, double seconds = 10)
+	{
+		DateTime end = DateTime.Now.AddSeconds(seconds);
+		string line;
+		while (output.TryTake(out line, (int)Math.Max(1, (end - DateTime.Now).TotalMilliseconds)))
+		{
+			Transcript.Add(line);
+			if (line.Contains(text)) return line;
+		}
+		Assert.Fail("\"" + text + "\" not printed. Transcript:\n" + string.Join("\n", Transcript.TakeLast(60)));
+		return null;
+	}
+
+	/// <summary>Lets seconds of frames pass and collects what was printed.</summary>
+	public List<string> Wait(double seconds)
+	{
+		int from = Transcript.Count;
+		string marker = "mark " + Guid.NewGuid().ToString("N");
+		Send("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
+		Send(marker);
+		WaitFor(marker, seconds + 10);
+		return Transcript.Skip(from).ToList();
+	}
+
+	/// <summary>The screen listing of the last frame.</summary>
+	public List<string> Screen()
+	{
+		Send("screen");
+		WaitFor("--- screen ---");
+		List<string> lines = new List<string>();
+		for (string line = WaitFor(""); line != "--- end screen ---"; line = WaitFor("")) lines.Add(line);
+		return lines;
+	}
+
+	/// <summary>Number of the first control listed whose line holds all the parts.</summary>
+	public static int Control(List<string> screen, params string[] parts)
+	{
+		string line = screen.FirstOrDefault(l => l.StartsWith("[") && parts.All(p => l.Contains(p)));
+		Assert.True(line != null, "no control with " + string.Join(" ", parts) + " in\n" + string.Join("\n", screen));
+		return int.Parse(line.Substring(1, line.IndexOf(']') - 1));
+	}
+
+	public void Press(params string[] parts) { Send("press " + Control(Screen(), parts)); Wait(0.1); }
+	public void Type(string text, params string[] parts) { Send("type " + Control(Screen(), parts) + " " + text); Wait(0.1); }
+
+	/// <summary>Clicks the centre of a GUI rect given in GUI coordinates (origin top left).</summary>
+	public void ClickControl(params string[] parts)
+	{
+		string line = Screen().First(l => l.StartsWith("[") && parts.All(p => l.Contains(p)));
+		string[] r = line.Substring(line.LastIndexOf('(') + 1).TrimEnd(')').Split(',');
+		float x = float.Parse(r[0]) + float.Parse(r[2]) / 2, y = float.Parse(r[1]) + float.Parse(r[3]) / 2;
+		Send("click " + (int)x + " " + (int)(720 - y));
+		Wait(0.1);
+	}
+
+	/// <summary>Opens a tab's menu and clicks one of its entries.</summary>
+	public void Menu(string tab, string entry = null)
+	{
+		ClickControl("Button \"" + tab + "\"");
+		if (entry != null) ClickControl("\"" + entry);
+	}
+
+	public void Quit()
+	{
+		Send("quit");
+		Assert.True(tuner.WaitForExit(15000), "the tuner did not quit");
+		Thread.Sleep(100);
+	}
+
+	public void Dispose()
+	{
+		if (tuner != null && !tuner.HasExited) tuner.Kill();
+		foreach (Process p in helpers) if (!p.HasExited) p.Kill();
+		try { Directory.Delete(Folder, true); } catch (IOException) { }
+	}
+}
