@@ -244,10 +244,11 @@ public class Main : MonoBehaviour
         mDynoSource.Stop();
         dynoConnected = false;
 
+        TextReader textReader = null;
         try
         {
             XmlSerializer deserializer = new XmlSerializer(typeof(TunerConfig));
-            TextReader textReader = new StreamReader(GridFlags.appDirectory + "//3DTunerConfig.xml");
+            textReader = new StreamReader(GridFlags.appDirectory + "//3DTunerConfig.xml");
             XmlReaderSettings readerSettings = new XmlReaderSettings();
             // No resolver, so the config file cannot pull in external entities.
             readerSettings.XmlResolver = null;
@@ -258,6 +259,8 @@ public class Main : MonoBehaviour
         }
         catch (Exception e)
         {
+            // Closed so the default file below can replace an unreadable one.
+            if (textReader != null) textReader.Close();
             Debug.Log("Failed to read config file");
         }
 

@@ -16,7 +16,7 @@ public sealed class Tuner : IDisposable
 	public static readonly string RepositoryRoot = FindRoot();
 	public readonly string Folder = Directory.CreateTempSubdirectory("tuner").FullName;
 	readonly List<Process> helpers = new List<Process>();
-	readonly BlockingCollection<string> output = new BlockingCollection<string>();
+	BlockingCollection<string> output;
 	public readonly List<string> Transcript = new List<string>();
 	Process tuner;
 
@@ -71,12 +71,13 @@ public sealed class Tuner : IDisposable
 
 	public void Start(bool editor = false)
 	{
+		BlockingCollection<string> lines = output = new BlockingCollection<string>();
 		tuner = editor ? Spawn("dotnet", Built("example", "example.dll"), "--editor") : Spawn("dotnet", Built("example", "example.dll"));
 		Thread reader = new Thread(() =>
 		{
 			string line;
-			while ((line = tuner.StandardOutput.ReadLine()) != null) output.Add(line);
-			output.CompleteAdding();
+			while ((line = tuner.StandardOutput.ReadLine()) != null) lines.Add(line);
+			lines.CompleteAdding();
 		});
 		reader.IsBackground = true;
 		reader.Start();
@@ -131,25 +132,26 @@ public sealed class Tuner : IDisposable
 	public void Type(string text, params string[] parts) { Send("type " + Control(Screen(), parts) + " " + text); Wait(0.1); }
 
 	/// <summary>Clicks the centre of a GUI rect given in GUI coordinates (origin top left).</summary>
-	public void ClickControl(params string[] parts)
+	public void ClickControl(params string[] parts) { ClickControl(true, parts); }
+	public void ClickControl(bool settle, params string[] parts)
 	{
 		string line = Screen().First(l => l.StartsWith("[") && parts.All(p => l.Contains(p)));
 		string[] r = line.Substring(line.LastIndexOf('(') + 1).TrimEnd(')').Split(',');
 		float x = float.Parse(r[0]) + float.Parse(r[2]) / 2, y = float.Parse(r[1]) + float.Parse(r[3]) / 2;
 		Send("click " + (int)x + " " + (int)(720 - y));
-		Wait(0.1);
+		if (settle) Wait(0.1);
 	}
 
 	/// <summary>Opens a tab's menu and clicks one of its entries.</summary>
-	public void Menu(string tab, string entry = null)
+	public void Menu(string tab, string entry = null, bool settle = true)
 	{
 		ClickControl("Button \"" + tab + "\"");
-		if (entry != null) ClickControl("\"" + entry);
+		if (entry != null) ClickControl(settle, "\"" + entry);
 	}
 
-	public void Quit()
+	public void Quit(bool send = true)
 	{
-		Send("quit");
+		if (send) Send("quit");
 		Assert.True(tuner.WaitForExit(15000), "the tuner did not quit");
 		Thread.Sleep(100);
 	}
