@@ -53,16 +53,25 @@ public sealed class Tuner : IDisposable
 	public void StartEcu(string image = null)
 	{
 		File.Copy(image ?? Path.Combine(Folder, "Assets", "Resources", "Sample.augee"), PathOf("ecu.augee"), true);
+		StartLine();
+		StartEcuDevice();
+	}
+
+	/// <summary>Only the pty pair, with COMPORT pointing the tuner at its end.</summary>
+	public void StartLine()
+	{
 		helpers.Add(Spawn("socat", "pty,raw,echo=0,link=\\\\\\\\.\\\\ecu", "pty,raw,echo=0,link=ecu-device"));
 		for (int i = 0; i < 100 && !File.Exists(PathOf("ecu-device")); i++) Thread.Sleep(20);
-		StartEcuDevice();
 		Write("PlayerPrefs.txt", "COMPORT=ecu\n");
 	}
 
 	public Process EcuDevice;
+	/// <summary>The ECU stand-in, printing into ecu.log.</summary>
 	public void StartEcuDevice()
 	{
 		EcuDevice = Spawn("dotnet", Built("stubs/EcuDevice", "EcuDevice.dll"), "ecu-device", "ecu.augee");
+		EcuDevice.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (helpers) File.AppendAllText(PathOf("ecu.log"), e.Data + "\n"); };
+		EcuDevice.BeginOutputReadLine();
 		helpers.Add(EcuDevice);
 		Thread.Sleep(400);
 	}
@@ -85,38 +94,58 @@ public sealed class Tuner : IDisposable
 
 	public void Send(string line) { tuner.StandardInput.WriteLine(line); tuner.StandardInput.Flush(); }
 
-	/// <summary>Reads printed lines until one contains text; fails after the timeout.</summary>
+	int cursor;
+
+	/// <summary>
+	/// Finds the next printed line, after the last one found, that contains text; waits for it up to
+	/// the timeout.
+	/// </summary>
 	public string WaitFor(string text, double seconds = 10)
 	{
 		DateTime end = DateTime.Now.AddSeconds(seconds);
-		string line;
-		while (output.TryTake(out line, (int)Math.Max(1, (end - DateTime.Now).TotalMilliseconds)))
+		for (int i = cursor; ; i++)
 		{
-			Transcript.Add(line);
-			if (line.Contains(text)) return line;
+			if (i == Transcript.Count && Next(end) == null)
+			{
+				Assert.Fail("\"" + text + "\" not printed. Transcript:\n" + string.Join("\n", Transcript.TakeLast(60)));
+			}
+			if (Transcript[i].Contains(text))
+			{
+				cursor = i + 1;
+				return Transcript[i];
+			}
 		}
-		Assert.Fail("\"" + text + "\" not printed. Transcript:\n" + string.Join("\n", Transcript.TakeLast(60)));
-		return null;
 	}
+
+	/// <summary>Reads one more printed line into the transcript; null at the timeout.</summary>
+	string Next(DateTime end)
+	{
+		string line;
+		if (!output.TryTake(out line, (int)Math.Max(1, (end - DateTime.Now).TotalMilliseconds))) return null;
+		Transcript.Add(line);
+		return line;
+	}
+
+	string Next() { return Next(DateTime.Now.AddSeconds(10)) ?? throw new TimeoutException("the tuner printed nothing more"); }
 
 	/// <summary>Lets seconds of frames pass and collects what was printed.</summary>
 	public List<string> Wait(double seconds)
 	{
-		int from = Transcript.Count;
 		string marker = "mark " + Guid.NewGuid().ToString("N");
 		Send("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		Send(marker);
-		WaitFor(marker, seconds + 10);
-		return Transcript.Skip(from).ToList();
+		List<string> lines = new List<string>();
+		for (string line = Next(); !line.Contains(marker); line = Next()) lines.Add(line);
+		return lines;
 	}
 
 	/// <summary>The screen listing of the last frame.</summary>
 	public List<string> Screen()
 	{
 		Send("screen");
-		WaitFor("--- screen ---");
+		while (Next() != "--- screen ---") { }
 		List<string> lines = new List<string>();
-		for (string line = WaitFor(""); line != "--- end screen ---"; line = WaitFor("")) lines.Add(line);
+		for (string line = Next(); line != "--- end screen ---"; line = Next()) lines.Add(line);
 		return lines;
 	}
 
@@ -158,8 +187,7 @@ public sealed class Tuner : IDisposable
 
 	public void Dispose()
 	{
-		if (tuner != null && !tuner.HasExited) tuner.Kill();
-		foreach (Process p in helpers) if (!p.HasExited) p.Kill();
+		foreach (Process p in helpers.Append(tuner).Where(p => p != null && !p.HasExited)) { p.Kill(); p.WaitForExit(); }
 		try { Directory.Delete(Folder, true); } catch (IOException) { }
 	}
 }

@@ -108,13 +108,16 @@ namespace UnityEngine
 			foreach (MonoBehaviour mb in active)
 				if (Runs(mb)) Call(mb, "Update");
 
+			// A call is made for each interval that passed in the frame, three at most; a slower
+			// frame drops the rest rather than falling further behind.
 			foreach (RepeatingInvoke inv in invokes.ToList())
 			{
-				for (int n = 0; n < 20 && inv.next <= Time.time && Object.Alive(inv.target); n++)
+				for (int n = 0; n < 3 && inv.next <= Time.time && Object.Alive(inv.target); n++)
 				{
 					Call(inv.target, inv.method);
 					inv.next += inv.rate;
 				}
+				if (inv.next <= Time.time) inv.next = Time.time + inv.rate;
 			}
 
 			Event e = new Event { mousePosition = GUI.GuiMouse };
