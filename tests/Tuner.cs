@@ -178,6 +178,28 @@ public sealed class Tuner : IDisposable
 		if (entry != null) ClickControl(settle, "\"" + entry);
 	}
 
+	/// <summary>The value labels of the map's points, in point order, with their GUI rects.</summary>
+	public static List<(string text, float x, float y)> PointLabels(List<string> screen, string unit)
+	{
+		return screen.Where(l => l.Contains("] Label \"") && l.Contains(unit + "\" (")).Select(l =>
+		{
+			string[] r = l.Substring(l.LastIndexOf('(') + 1).TrimEnd(')').Split(',');
+			return (l.Split('"')[1], float.Parse(r[0]), float.Parse(r[1]));
+		}).ToList();
+	}
+
+	/// <summary>Saves the active calibration through File › Save and returns its bytes.</summary>
+	public byte[] SaveMap(string name)
+	{
+		Directory.CreateDirectory(PathOf("eeprom"));
+		Menu("File", "Save");
+		Type(name, "TextField \"\"");
+		Press("Button \"Save\"");
+		WaitFor("writing file");
+		Wait(0.2);
+		return File.ReadAllBytes(PathOf("eeprom/" + name + ".augee"));
+	}
+
 	public void Quit(bool send = true)
 	{
 		if (send) Send("quit");

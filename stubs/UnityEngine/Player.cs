@@ -313,17 +313,19 @@ namespace UnityEngine
 					}
 					break;
 				case "drag":
+				case "rdrag":
 					{
+						int b = w[0] == "drag" ? 0 : 1;
 						Vector3 from = new Vector3(F(w[1]), F(w[2]), 0), to = new Vector3(F(w[3]), F(w[4]), 0);
 						const int steps = 10;
 						Input.pointer = from;
-						Input.buttons[0] = true;
+						Input.buttons[b] = true;
 						for (int i = 1; i <= steps; i++)
 						{
 							Vector3 p = from + (to - from) * (i / (float)steps);
 							Later(i, 0, () => Input.pointer = p);
 						}
-						Later(steps + 1, 0, () => Input.buttons[0] = false);
+						Later(steps + 1, 0, () => Input.buttons[b] = false);
 						busyUntilFrame = frame + steps + 2;
 					}
 					break;

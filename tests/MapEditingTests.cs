@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using Xunit;
+
+public class MapEditingTests
+{
+	static int Cell(byte[] map, string field, int i) { return BitConverter.ToUInt16(map, (int)Marshal.OffsetOf<ConfigurationDataLayout_001>(field) + 2 * i); }
+	static int Byte(byte[] map, string field, int i) { return map[(int)Marshal.OffsetOf<ConfigurationDataLayout_001>(field) + i]; }
+
+	/// <summary>Editor mode with every point labelled; the labels give where each point is drawn.</summary>
+	static Tuner Labelled(string gridKey = null)
+	{
+		Tuner t = new Tuner();
+		t.Start(editor: true);
+		t.Wait(0.5);
+		if (gridKey != null) { t.Send("key " + gridKey); t.Wait(0.3); }
+		t.Menu("Options", "Label All Points");
+		t.Send("click 900 100");
+		t.Wait(0.2);
+		return t;
+	}
+
+	/// <summary>Clicks a 3D point: its label is drawn left of and above it.</summary>
+	static void Click3D(Tuner t, int point)
+	{
+		var label = Tuner.PointLabels(t.Screen(), "ms")[point];
+		t.Send("click " + (int)(label.x + 15) + " " + (int)(720 - label.y - 6));
+		t.Wait(0.2);
+	}
+
+	static string Label(Tuner t, int point) { return Tuner.PointLabels(t.Screen(), "ms")[point].text; }
+
+	[Fact]
+	public void ThreeDKeysLocksAndCommandsEditTheCalibration()
+	{
+		using (Tuner t = Labelled())
+		{
+			Assert.Equal(256, Tuner.PointLabels(t.Screen(), "ms").Count);
+			Click3D(t, 0);
+			t.Send("key UpArrow");                       // 500 + 1
+			t.Send("hold LeftShift 0.3");
+			Click3D(t, 1);                                // Shift adds point 1
+			t.Send("key Q");                              // +5 %: 501 + 25, 540 + 25
+			t.Wait(0.2);
+			Assert.Equal("2.1ms", Label(t, 0));
+			Assert.Equal("2.26ms", Label(t, 1));
+			t.Send("key L");
+			Click3D(t, 1);
+			t.Send("key DownArrow");                      // locked: no change
+			t.Send("key U");
+			t.Send("key DownArrow");                      // 565 - 1
+			Click3D(t, 2);
+			t.Send("key c");
+			t.Wait(0.2);
+			t.Type("=3", "TextField \"Enter Command\"");  // 3 ms is raw 750
+			t.Send("key Return");
+			t.WaitFor("Command String =");
+			byte[] map = t.SaveMap("edit");
+			t.Quit();
+			// 3 ms is first reached at raw 749 (2.996 rounds to 3).
+			Assert.Equal(new[] { 526, 564, 749, 620 }, Enumerable.Range(0, 4).Select(i => Cell(map, "fuelMap", i)));
+		}
+	}
+
+	[Fact]
+	public void DragSelectsARectangleEditsAreClampedAndBadCommandsChangeNothing()
+	{
+		using (Tuner t = Labelled())
+		{
+			var labels = Tuner.PointLabels(t.Screen(), "ms");
+			t.Send("drag " + (int)(labels[0].x + 15) + " " + (int)(720 - labels[0].y - 6) + " " + (int)(labels[17].x + 15) + " " + (int)(720 - labels[17].y - 6));
+			t.Wait(0.5);
+			t.Send("key A");                              // -5 % of 500, 540, 650, 690
+			t.Send("key c");
+			t.Wait(0.2);
+			t.Type("+x", "TextField \"Enter Command\"");
+			t.Send("key Return");
+			t.WaitFor("Command execution failed");
+			Click3D(t, 2);
+			t.Send("key c");
+			t.Wait(0.2);
+			t.Type("*100", "TextField \"Enter Command\"");
+			t.Send("key Return");
+			t.WaitFor("Command String *");
+			byte[] map = t.SaveMap("edit");
+			t.Quit();
+			Assert.Equal(new[] { 475, 515, 620, 660 }, new[] { 0, 1, 16, 17 }.Select(i => Cell(map, "fuelMap", i)));
+			Assert.Equal(10000, Cell(map, "fuelMap", 2));
+			Assert.Equal(800, Cell(map, "fuelMap", 32));
+		}
+	}
+
+	[Fact]
+	public void TwoDCurveKeysAndLocksEditTheCalibration()
+	{
+		using (Tuner t = Labelled("3"))
+		{
+			var labels = Tuner.PointLabels(t.Screen(), "ms");
+			Assert.Equal(16, labels.Count);
+			Action<int> click = i => { t.Send("click " + (int)(labels[i].x - 9) + " " + (int)(720 - labels[i].y - 10)); t.Wait(0.2); };
+			click(0);
+			t.Send("key UpArrow");                        // 200 + 1
+			t.Send("hold LeftShift 0.3");
+			click(1);
+			t.Send("key DownArrow");                      // 201 - 1, 192 - 1
+			t.Send("key L");
+			click(2);
+			t.Send("hold LeftShift 0.3");
+			click(1);
+			t.Send("key UpArrow");                        // 1 is locked: only 2 moves, 184 + 1
+			byte[] map = t.SaveMap("curve");
+			t.Quit();
+			Assert.Equal(new[] { 200, 191, 185, 176 }, Enumerable.Range(0, 4).Select(i => Byte(map, "injectorDeadTime", i)));
+		}
+	}
+
+	[Fact]
+	public void GridManipulationMovesAStepBetweenItsNeighbours()
+	{
+		using (Tuner t = new Tuner())
+		{
+			t.Start(editor: true);
+			t.Wait(0.5);
+			t.Send("key 3");
+			t.Wait(0.3);
+			t.Menu("Mode", "Grid Manipulation");
+			t.Send("click 900 100");
+			t.Wait(0.2);
+			// Step 5 (10 V) is labelled at (480, 228); its handle sits two units (24 px) below.
+			t.Send("drag 480 204 490 204");
+			t.Wait(0.3);
+			Assert.Contains(t.Screen(), l => l.StartsWith("text \"10.2\" at (490"));
+			t.Send("drag 490 204 700 204");               // held off the next step (11 V)
+			t.Wait(0.3);
+			t.Menu("Mode", "Grid Manipulation");
+			t.Send("click 900 100");
+			byte[] map = t.SaveMap("steps");
+			t.Quit();
+			Assert.Equal(new[] { 90, 103, 110 }, new[] { 4, 5, 6 }.Select(i => Byte(map, "injectorDeadTimeBatterySteps", i)));
+		}
+	}
+}
