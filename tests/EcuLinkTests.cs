@@ -10,7 +10,7 @@ public class EcuLinkTests
 	static int OffsetOf(string field) { return (int)Marshal.OffsetOf<ConfigurationDataLayout_001>(field); }
 
 	/// <summary>Starts the tuner on the ECU stand-in, loads the ECU's image and waits for live data.</summary>
-	static Tuner Connected(byte[] image = null)
+	internal static Tuner Connected(byte[] image = null)
 	{
 		Tuner t = new Tuner();
 		try

@@ -79,11 +79,9 @@ public class MapEditingTests
 			t.Send("key Return");
 			t.WaitFor("Command execution failed");
 			Click3D(t, 2);
-			t.Send("key c");
-			t.Wait(0.2);
-			t.Type("*100", "TextField \"Enter Command\"");
-			t.Send("key Return");
-			t.WaitFor("Command String *");
+			t.Send("hold LeftShift 3");                   // 40 % of the range a second: past the top
+			t.Send("hold UpArrow 3");
+			t.Wait(3.2);
 			byte[] map = t.SaveMap("edit");
 			t.Quit();
 			Assert.Equal(new[] { 475, 515, 620, 660 }, new[] { 0, 1, 16, 17 }.Select(i => Cell(map, "fuelMap", i)));
@@ -139,6 +137,83 @@ public class MapEditingTests
 			byte[] map = t.SaveMap("steps");
 			t.Quit();
 			Assert.Equal(new[] { 90, 103, 110 }, new[] { 4, 5, 6 }.Select(i => Byte(map, "injectorDeadTimeBatterySteps", i)));
+		}
+	}
+
+	[Fact]
+	public void ModeTogglesAutoSelectAndTuning()
+	{
+		using (Tuner t = EcuLinkTests.Connected())
+		{
+			t.Menu("Mode", "Auto Select");
+			t.Send("click 900 100");
+			t.Wait(0.5);
+			// The point nearest the live cell is selected, so its value is labelled.
+			Assert.Single(Tuner.PointLabels(t.Screen(), "ms"));
+			t.Menu("Mode", "Tuning");
+			Assert.Contains(t.Screen(), l => l.Contains("\"Tuning: off [ ]\""));
+			t.Send("click 900 100");
+			t.Send("key UpArrow");
+			Assert.DoesNotContain(t.Wait(1), l => l.Contains("Auto Update EEPROM"));
+			t.Menu("Mode", "Tuning");
+			t.Send("click 900 100");
+			t.Send("key UpArrow");
+			t.WaitFor("Auto Update EEPROM");
+			t.Quit();
+		}
+	}
+
+	[Fact]
+	public void CameraZoomRotatePanAreKeptPerGrid()
+	{
+		using (Tuner t = new Tuner())
+		{
+			t.Start(editor: true);
+			t.Wait(0.5);
+			Func<string> title = () => t.Screen().First(l => l.StartsWith("text \"Fuel Map\""));
+			string start = title();
+			t.Send("hold I 0.5");
+			t.Wait(0.6);
+			t.Send("rdrag 640 360 700 400");
+			t.Send("hold Tab 0.5");
+			t.Send("mouse 600 300");
+			t.Wait(0.6);
+			t.Send("scroll 1");
+			t.Wait(0.1);
+			string moved = title();
+			Assert.NotEqual(start, moved);
+			t.Send("key 3");
+			t.Wait(0.3);
+			t.Send("scroll 1");
+			t.Send("key 1");
+			t.Wait(0.3);
+			Assert.Equal(moved, title());
+			t.Quit();
+			Func<string, float> pref = key => float.Parse(t.Read("PlayerPrefs.txt").Split('\n').First(l => l.StartsWith(key + "=")).Substring(key.Length + 1), System.Globalization.CultureInfo.InvariantCulture);
+			Assert.Equal(-0.8727f + 0.2f, pref("3dxr0"), 3);           // 40 px up: 0.2 rad
+			Assert.Equal(0.3f, pref("3dyr0"), 3);                      // 60 px right: 0.3 rad
+			Assert.Equal(40f, pref("3dx0"));                           // panned to the grid's edge
+			Assert.InRange(pref("3dzoom0"), 10, 170);                  // in from 200
+			Assert.Equal(10f, pref("2dzoom2"));                        // the wheel clamped at the nearest size
+		}
+	}
+
+	[Fact]
+	public void OrthographicViewShowsTheLiveCellCollapsesAndCloses()
+	{
+		using (Tuner t = EcuLinkTests.Connected())
+		{
+			t.Menu("View", "Orphographic");
+			t.Wait(0.3);
+			var screen = t.Screen();
+			Assert.Contains(screen, l => l.Contains("Window \"Orthographic View\""));
+			Assert.Contains(screen, l => l.Contains("Texture \"\" (104,118,256,256)"));
+			t.Press("Button \"-\"");
+			Assert.DoesNotContain(t.Screen(), l => l.Contains("Orthographic View"));
+			Assert.Contains(t.Screen(), l => l.Contains("Button \"-\""));
+			t.Press("Button \"X\"");
+			Assert.DoesNotContain(t.Screen(), l => l.Contains("Button \"-\""));
+			t.Quit();
 		}
 	}
 }
