@@ -177,7 +177,9 @@ public static class GridManager
 			DialManager.LoadPrefs();
 
         PlaybackManager playbackManager = MenuManager.instance.playbackManager;
-        if (playbackManager != null)
+        // Only when leaving the data logging screen: its channels are loaded when it first opens,
+        // so saving them before that would erase the saved choice.
+        if (playbackManager != null && playbackManager.gameObject.activeSelf)
         {
             playbackManager.ReleasePlaybackData();
 

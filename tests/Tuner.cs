@@ -193,7 +193,7 @@ public sealed class Tuner : IDisposable
 	{
 		Directory.CreateDirectory(PathOf("eeprom"));
 		Menu("File", "Save");
-		Type(name, "TextField \"\"");
+		Type(name, "TextField");
 		Press("Button \"Save\"");
 		WaitFor("writing file");
 		Wait(0.2);

@@ -356,7 +356,7 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Prints the last frame: background colour, clips playing, text meshes, then the numbered GUI controls.</summary>
+		/// <summary>Prints the last frame: background colour, clips playing, text meshes, the plot's lines, then the numbered GUI controls.</summary>
 		static void PrintScreen()
 		{
 			Camera cam = Camera.main;
@@ -369,6 +369,8 @@ namespace UnityEngine
 				string at = cam != null ? ((Vector2)cam.WorldToScreenPoint(t.transform.position)).ToString() : string.Empty;
 				Console.Out.WriteLine("text \"" + t.text + "\" at " + at);
 			}
+			foreach (LineRenderer l in objects.Where(o => o.activeInHierarchy && !o.isAsset && o.name.StartsWith("LineRenderer")).SelectMany(o => o.GetComponents<LineRenderer>()).Where(l => l.positionCount > 0))
+				Console.Out.WriteLine("line \"" + l.gameObject.name + "\" " + l.positionCount + " points");
 			Console.Out.Write(GUI.Listing());
 			Console.Out.WriteLine("--- end screen ---");
 		}
