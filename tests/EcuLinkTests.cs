@@ -32,12 +32,6 @@ public class EcuLinkTests
 		}
 	}
 
-	static float Summary(System.Collections.Generic.List<string> screen, string stream)
-	{
-		int n = Tuner.Control(screen, "Label \"" + stream + "\"");
-		return float.Parse(screen.First(l => l.StartsWith("[" + (n + 1) + "]")).Split('"')[1].Split(' ')[0]);
-	}
-
 	[Fact]
 	public void ConnectFetchesAutosavesAndLoadsTheEcuImage()
 	{
@@ -109,10 +103,10 @@ public class EcuLinkTests
 		{
 			t.Menu("View", "ECU Summary");
 			var screen = t.Screen();
-			float rpm = Summary(screen, "Engine Speed"), map = Summary(screen, "Manifold Pressure");
+			float rpm = Tuner.Value(screen, "Engine Speed"), map = Tuner.Value(screen, "Manifold Pressure");
 			int x = Enumerable.Range(0, 16).OrderBy(i => Math.Abs(500 * (i + 1) - rpm)).First();
 			int z = Enumerable.Range(0, 16).OrderBy(i => Math.Abs(100 + 180 * i - map)).First();
-			Assert.Equal((500 + 150 * z + 40 * x) * 0.004f, Summary(screen, "Base Fuel Time"), 2);
+			Assert.Equal((500 + 150 * z + 40 * x) * 0.004f, Tuner.Value(screen, "Base Fuel Time"), 2);
 
 			// A restarted unit reports eepromSent 0 and its image is fetched again.
 			t.StopEcuDevice();

@@ -12,13 +12,6 @@ public class FilesDialsDynoTests
 {
 	static int OffsetOf(string field) { return (int)Marshal.OffsetOf<ConfigurationDataLayout_001>(field); }
 
-	/// <summary>The text of the control n places after the first one that holds all the parts.</summary>
-	static string After(List<string> screen, int n, params string[] parts)
-	{
-		int i = Tuner.Control(screen, parts) + n;
-		return screen.First(l => l.StartsWith("[" + i + "]")).Split('"')[1];
-	}
-
 	static void TypeAfter(Tuner t, int n, string text, params string[] parts)
 	{
 		t.Send("type " + (Tuner.Control(t.Screen(), parts) + n) + " " + text);
@@ -115,7 +108,7 @@ public class FilesDialsDynoTests
 			t.Press("Button \"Set Dial\"");
 			t.Press("Button \"Manifold Pressure\"");
 			var screen = t.Screen();
-			Assert.EndsWith(" mBar", After(screen, 2, "Window \"Manifold Pressure\""));
+			Assert.EndsWith(" mBar", Tuner.After(screen, 2, "Window \"Manifold Pressure\""));
 
 			t.Press("Button \"Set Alarm\"");
 			TypeAfter(t, 1, "100", "Label \"Max:\"");
@@ -125,12 +118,14 @@ public class FilesDialsDynoTests
 			screen = t.Screen();
 			Assert.Contains("playing sfx_beep", screen);
 			Assert.DoesNotContain("background RGBA(0.19, 0.30, 0.47, 0.00)", screen);
+			// The dial shakes: it is drawn a few pixels off its place.
+			Assert.Contains(Enumerable.Range(0, 3).Select(i => t.Screen().First(l => l.Contains("Window \"Manifold Pressure\""))), l => !l.Contains("(500,320,"));
 
 			TypeAfter(t, 1, "5000", "Label \"Max:\"");   // clamped to the stream's 3000
 			t.Press("Button \"Set\"");
 			t.Wait(0.3);
 			screen = t.Screen();
-			Assert.Equal("3000", After(screen, 2, "Label \"Max:\""));
+			Assert.Equal("3000", Tuner.After(screen, 2, "Label \"Max:\""));
 			Assert.DoesNotContain("playing sfx_beep", screen);
 			Assert.Contains("background RGBA(0.19, 0.30, 0.47, 0.00)", screen);
 
@@ -141,7 +136,7 @@ public class FilesDialsDynoTests
 			screen = t.Screen();
 			Assert.Single(screen, l => l.Contains("Window \"Manifold Pressure\" (500,320,"));
 			t.Press("Button \"Set Alarm\"");
-			Assert.Equal("3000", After(t.Screen(), 2, "Label \"Max:\""));
+			Assert.Equal("3000", Tuner.After(t.Screen(), 2, "Label \"Max:\""));
 			t.Menu("View", "Remove All Dials");
 			Assert.DoesNotContain(t.Screen(), l => l.Contains("Window \"Manifold Pressure\""));
 			t.Quit();
@@ -165,8 +160,8 @@ public class FilesDialsDynoTests
 			TypeAfter(t, 1, "1000", "Label \"Max:\"");   // under the new min: raised to it
 			t.Press("Button \"Set\"");
 			var screen = t.Screen();
-			Assert.Equal("2000", After(screen, 2, "Label \"Min:\""));
-			Assert.Equal("2000", After(screen, 2, "Label \"Max:\""));
+			Assert.Equal("2000", Tuner.After(screen, 2, "Label \"Min:\""));
+			Assert.Equal("2000", Tuner.After(screen, 2, "Label \"Max:\""));
 			t.Quit();
 		}
 	}
@@ -180,12 +175,12 @@ public class FilesDialsDynoTests
 			t.Wait(0.3);
 			var screen = t.Screen();
 			Assert.Contains(screen, l => l.Contains("Label \"Injector Flow (cc/min)\""));
-			Assert.Equal("7000", After(screen, 2, "Label \"Rev Limit (RPM)\""));
+			Assert.Equal("7000", Tuner.After(screen, 2, "Label \"Rev Limit (RPM)\""));
 			TypeAfter(t, 1, "20000", "Label \"Rev Limit (RPM)\"");
 			t.Send("press " + (Tuner.Control(t.Screen(), "Label \"Rev Limit (RPM)\"") + 3));
 			t.WaitFor("Auto Update EEPROM");
 			t.WaitFor("No EEPROM Data Changed");
-			Assert.Equal("10000", After(t.Screen(), 2, "Label \"Rev Limit (RPM)\""));
+			Assert.Equal("10000", Tuner.After(t.Screen(), 2, "Label \"Rev Limit (RPM)\""));
 			t.Send("press " + (Tuner.Control(t.Screen(), "Label \"Rev Limit Fuel Cut\"") + 1));
 			t.WaitFor("Auto Update EEPROM");
 			t.WaitFor("No EEPROM Data Changed");
@@ -241,11 +236,6 @@ public class FilesDialsDynoTests
 		}
 	}
 
-	static float Value(List<string> screen, string stream)
-	{
-		return float.Parse(After(screen, 1, "Label \"" + stream + "\"").Split(' ')[0], CultureInfo.InvariantCulture);
-	}
-
 	[Fact]
 	public void DynoPacketsFillTheDynoStreamsWithAverages()
 	{
@@ -266,13 +256,13 @@ public class FilesDialsDynoTests
 			t.Menu("View", "ECU Summary");
 			var screen = t.Screen();
 			Assert.Contains("playing rollin", screen);
-			Assert.Equal(1000, Value(screen, "Dyno Speed"));
-			Assert.Equal(2, Value(screen, "Dyno Time Stamp"));
-			Assert.Equal(73.756f, Value(screen, "Dyno Static Torque"), 2);
-			Assert.Equal(148, Value(screen, "Dyno Static Torque Averaged"));      // (221.27 + 73.76) / 2
-			Assert.Equal(14.04f, Value(screen, "Dyno Roller Power"), 2);          // 1000 rpm * 73.76 / 5252
-			Assert.Equal(28, Value(screen, "Dyno Roller Power Averaged"));
-			Assert.Equal(0, Value(screen, "Dyno Load"));                          // missing key reads 0
+			Assert.Equal(1000, Tuner.Value(screen, "Dyno Speed"));
+			Assert.Equal(2, Tuner.Value(screen, "Dyno Time Stamp"));
+			Assert.Equal(73.756f, Tuner.Value(screen, "Dyno Static Torque"), 2);
+			Assert.Equal(148, Tuner.Value(screen, "Dyno Static Torque Averaged"));      // (221.27 + 73.76) / 2
+			Assert.Equal(14.04f, Tuner.Value(screen, "Dyno Roller Power"), 2);          // 1000 rpm * 73.76 / 5252
+			Assert.Equal(28, Tuner.Value(screen, "Dyno Roller Power Averaged"));
+			Assert.Equal(0, Tuner.Value(screen, "Dyno Load"));                          // missing key reads 0
 			t.Quit();
 		}
 	}
@@ -290,14 +280,14 @@ public class FilesDialsDynoTests
 			t.Wait(0.2);
 			t.Menu("View", "ECU Summary");
 			var screen = t.Screen();
-			Assert.Equal(0, Value(screen, "Dyno/Engine Speed Ratio"));
-			Assert.Equal(0, Value(screen, "Flywheel Torque"));
+			Assert.Equal(0, Tuner.Value(screen, "Dyno/Engine Speed Ratio"));
+			Assert.Equal(0, Tuner.Value(screen, "Flywheel Torque"));
 			SendDyno("{\"ES\":100,\"ETS\":300}");
 			t.Wait(0.3);
 			screen = t.Screen();
-			float ratio = Value(screen, "Dyno/Engine Speed Ratio");      // engine rpm / 100
+			float ratio = Tuner.Value(screen, "Dyno/Engine Speed Ratio");      // engine rpm / 100
 			Assert.True(ratio > 0);
-			Assert.Equal(221.27f / ratio, Value(screen, "Flywheel Torque"), 1);
+			Assert.Equal(221.27f / ratio, Tuner.Value(screen, "Flywheel Torque"), 1);
 			t.Quit();
 		}
 	}

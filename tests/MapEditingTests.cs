@@ -90,6 +90,31 @@ public class MapEditingTests
 		}
 	}
 
+	static void Command(Tuner t, int point, string command)
+	{
+		Click3D(t, point);
+		t.Send("key c");
+		t.Wait(0.2);
+		t.Type(command, "TextField \"Enter Command\"");
+		t.Send("key Return");
+		t.WaitFor("Command String " + command);
+	}
+
+	[Fact]
+	public void CommandsCopyFromTheLeftAndBelowAndExtrapolate()
+	{
+		using (Tuner t = Labelled())
+		{
+			Command(t, 17, "l");                          // row 1: 690 becomes its left neighbour's 650
+			Command(t, 2, "d");                           // row 0 has no row below: unchanged
+			Command(t, 18, "d");                          // 730 becomes 580 from row 0
+			Command(t, 33, "i");                          // rows 0 and 1 rise 110 over 180 mBar: 650 + 110
+			byte[] map = t.SaveMap("copied");
+			t.Quit();
+			Assert.Equal(new[] { 650, 580, 580, 760 }, new[] { 17, 2, 18, 33 }.Select(i => Cell(map, "fuelMap", i)));
+		}
+	}
+
 	[Fact]
 	public void TwoDCurveKeysAndLocksEditTheCalibration()
 	{

@@ -54,9 +54,7 @@ public class StartTests
 			Assert.Contains(t.Screen(), l => l.StartsWith("text \"Fuel Map\""));
 			t.Menu("View", "ECU Summary");
 			var screen = t.Screen();
-			int map = Tuner.Control(screen, "Label \"Manifold Pressure\"");
-			float pressure = float.Parse(screen.First(l => l.StartsWith("[" + (map + 1) + "]")).Split('"')[1].Split(' ')[0]);
-			Assert.InRange(pressure, 350, 1000);
+			Assert.InRange(Tuner.Value(screen, "Manifold Pressure"), 350, 1000);
 			t.Quit();
 		}
 	}
@@ -128,12 +126,11 @@ public class StartTests
 
 			t.Menu("View", "ECU Summary");
 			var screen = t.Screen();
-			int dyno = Tuner.Control(screen, "Label \"Dyno Speed\"");
-			Assert.Contains("\"1000000\"", screen.First(l => l.StartsWith("[" + (dyno + 2) + "]")));
+			Assert.Equal("1000000", Tuner.After(screen, 2, "Label \"Dyno Speed\""));
 			t.Press("Button \"Reset\"");
 			screen = t.Screen();
-			Assert.Contains("\"5000\"", screen.First(l => l.StartsWith("[" + (dyno + 2) + "]")));
-			Assert.Contains("\"0\"", screen.First(l => l.StartsWith("[" + (dyno + 3) + "]")));
+			Assert.Equal("5000", Tuner.After(screen, 2, "Label \"Dyno Speed\""));
+			Assert.Equal("0", Tuner.After(screen, 3, "Label \"Dyno Speed\""));
 			t.Press("Button \"X\"");
 
 			t.Menu("View", "Fault Summary");

@@ -157,6 +157,19 @@ public sealed class Tuner : IDisposable
 		return int.Parse(line.Substring(1, line.IndexOf(']') - 1));
 	}
 
+	/// <summary>The text of the control n places after the first one that holds all the parts.</summary>
+	public static string After(List<string> screen, int n, params string[] parts)
+	{
+		int i = Control(screen, parts) + n;
+		return screen.First(l => l.StartsWith("[" + i + "]")).Split('"')[1];
+	}
+
+	/// <summary>The number shown after a stream's name in the ECU Summary.</summary>
+	public static float Value(List<string> screen, string stream)
+	{
+		return float.Parse(After(screen, 1, "Label \"" + stream + "\"").Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture);
+	}
+
 	public void Press(params string[] parts) { Send("press " + Control(Screen(), parts)); Wait(0.1); }
 	public void Type(string text, params string[] parts) { Send("type " + Control(Screen(), parts) + " " + text); Wait(0.1); }
 
