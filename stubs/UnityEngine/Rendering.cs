@@ -27,8 +27,7 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
-		public int width, height;
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
+		public Texture2D(int width, int height) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 		public void SetPixel(int x, int y, Color color) { }
 		public void ReadPixels(Rect source, int destX, int destY) { }
@@ -99,7 +98,6 @@ namespace UnityEngine
 		public int positionCount { get { return positions.Length; } set { Array.Resize(ref positions, value); } }
 		/// <summary>An index out of range is ignored.</summary>
 		public void SetPosition(int index, Vector3 position) { if (index >= 0 && index < positions.Length) positions[index] = position; }
-		public Vector3 GetPosition(int index) { return positions[index]; }
 	}
 
 	public class TextMesh : Component
@@ -119,7 +117,6 @@ namespace UnityEngine
 		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture;
 		public int pixelHeight { get { return Screen.height; } }
-		public int pixelWidth { get { return Screen.width; } }
 
 		/// <summary>The first enabled camera on an active object tagged MainCamera.</summary>
 		public static Camera main
