@@ -51,7 +51,9 @@ foreach (string prefab in new[] { "HandleSphere", "MarkerCylinder" })
 {
 	GameObject placeholder = new GameObject(prefab);
 	placeholder.AddComponent<MeshRenderer>();
-	placeholder.AddComponent<SphereCollider>();
+	// A sphere's collider; as a Unity cylinder, the live marker has a CapsuleCollider, which src/ removes.
+	if (prefab == "HandleSphere") placeholder.AddComponent<SphereCollider>();
+	else placeholder.AddComponent<CapsuleCollider>();
 	Player.RegisterResource(prefab, placeholder);
 }
 foreach (string texture in new[] { "cross", "LabelBackground", "GaugeGreen" })

@@ -269,7 +269,7 @@ public class GridRenderer3D : GridRenderer {
 		}
         
 		// Holding T with exactly one cell selected scales that cell toward a fuel correction of
-		// 100 each frame. Example: a reading of 110 at deltaTime 0.02 multiplies by 100.04. Any
+		// 100 each frame. Example: a reading of 110 at deltaTime 0.02 multiplies by 1.0004. Any
 		// error while reading the stream is ignored.
 		if(Input.GetKey(KeyCode.T)) 
 		{
@@ -283,7 +283,7 @@ public class GridRenderer3D : GridRenderer {
 						float deviation = LFTFV - 100;
 							float mod = (deviation/5) * Time.deltaTime;
 							applyEdit = 3;
-							applyVal = 100 + mod;
+							applyVal = (100 + mod) / 100;
 					}
 				}
 				catch

@@ -11,11 +11,6 @@ public class Summary : DragMenu
 	int height = 400;
 	int width = 500;
 	
-	public Summary ()
-	{
-
-	}
-	
 	void Start ()
 	{
 		mX = (int)((Screen.width - width) * 0.5f);

@@ -57,10 +57,13 @@ public class MapEditingTests
 			t.Type("=3", "TextField \"Enter Command\"");  // 3 ms is raw 750
 			t.Send("key Return");
 			t.WaitFor("Command String =");
+			Click3D(t, 3);
+			t.Send("key T");                              // one frame toward the simulator's correction of 0
 			byte[] map = t.SaveMap("edit");
 			t.Quit();
 			// 3 ms is first reached at raw 749 (2.996 rounds to 3).
-			Assert.Equal(new[] { 526, 564, 749, 620 }, Enumerable.Range(0, 4).Select(i => Cell(map, "fuelMap", i)));
+			Assert.Equal(new[] { 526, 564, 749 }, Enumerable.Range(0, 3).Select(i => Cell(map, "fuelMap", i)));
+			Assert.InRange(Cell(map, "fuelMap", 3), 590, 619);  // 620 × (1 - deltaTime / 5)
 		}
 	}
 

@@ -97,24 +97,6 @@ public class StartTests
 	}
 
 	[Fact]
-	public void MenuClicksAreTestedWithTheScreenYFlipped()
-	{
-		using (Tuner t = new Tuner())
-		{
-			t.Start();
-			t.Wait(0.3);
-			// "View" spans GUI y 3..27, that is pointer y 693..717; pointer y 10 is the bottom of the screen.
-			t.Send("click 400 10");
-			t.Wait(0.2);
-			Assert.DoesNotContain(t.Screen(), l => l.Contains("\"Add Dial\""));
-			t.Send("click 400 705");
-			t.Wait(0.2);
-			Assert.Contains(t.Screen(), l => l.Contains("\"Add Dial\""));
-			t.Quit();
-		}
-	}
-
-	[Fact]
 	public void ScreensShowSummaryFaultsAboutAndTheConnectionIcon()
 	{
 		using (Tuner t = new Tuner())

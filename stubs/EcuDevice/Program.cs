@@ -108,7 +108,7 @@ void Reply(byte[] reply, byte command = 0)
 	port.Write(reply, 0, reply.Length);
 }
 
-// Steps the engine and reads the base fuel and ignition values from RAM at the nearest map cell.
+// Steps the engine and reads the base fuel, ignition and target AFR values from RAM at the nearest map cell.
 USARTLiveDataPacket_001 LiveData(USARTCommandHeader_001 header)
 {
 	USARTLiveDataPacket_001 packet = engine.SimulateEngine();
@@ -120,7 +120,8 @@ USARTLiveDataPacket_001 LiveData(USARTCommandHeader_001 header)
 	packet.ignitionMapAdvance = config.ignitionMap[Nearest(config.ignitionMapMAPSteps, map) * 16 + Nearest(config.ignitionMapRPMSteps, rpm)];
 	packet.cylinderRequiredFuel = packet.fuelMapBaseValue;
 	packet.ignitionCompensatedAdvance = packet.ignitionMapAdvance;
-	packet.closedLoopFuelCorrection = 100;
+	// Closed loop: 100 × the measured air-fuel ratio (hundredths) over the Target AFR map (tenths).
+	packet.closedLoopFuelCorrection = (ushort)(packet.sensor_values[5] * 10 / config.targetAFR[Nearest(config.targetAFRMAPSteps, map)]);
 	return packet;
 }
 

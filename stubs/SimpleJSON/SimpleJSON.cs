@@ -22,7 +22,7 @@ namespace SimpleJSON
 			}
 		}
 
-		public double AsDouble
+		double AsDouble
 		{
 			get
 			{

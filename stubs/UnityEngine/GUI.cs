@@ -128,7 +128,6 @@ namespace UnityEngine
 		public static bool Toggle(Rect position, bool value, string text) { return Clicked(Record("Toggle", text + (value ? " [x]" : " [ ]"), position)) ? !value : value; }
 		public static void Box(Rect position, string text) { Record("Box", text, position); }
 		public static void Box(Rect position, string text, GUIStyle style) { Record("Box", text, position); }
-		public static void Label(Rect position, string text) { Record("Label", text, position); }
 		public static void Label(Rect position, string text, GUIStyle style) { Record("Label", text, position); }
 		public static void DrawTexture(Rect position, Texture image) { Record("Texture", string.Empty, position, image); }
 		public static string TextField(Rect position, string text, int maxLength) { return Typed(Record("TextField", text, position), text, maxLength); }

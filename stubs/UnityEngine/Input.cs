@@ -51,7 +51,6 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key) && !previousKeys.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return !keys.Contains(key) && previousKeys.Contains(key); }
-		public static bool GetKey(string name) { return GetKey(FromName(name)); }
 		public static bool GetKeyDown(string name) { return GetKeyDown(FromName(name)); }
 		public static bool GetKeyUp(string name) { return GetKeyUp(FromName(name)); }
 		public static bool GetMouseButton(int button) { return buttons[button]; }

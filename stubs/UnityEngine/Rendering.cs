@@ -18,9 +18,8 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		public Color color = Color.white;
-		public Shader shader;
-		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source) { shader = source.shader; color = source.color; name = source.name; }
+		public Material(Shader shader) { }
+		public Material(Material source) { color = source.color; name = source.name; }
 	}
 
 	public class Texture : Object { }
@@ -166,7 +165,6 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		public bool enabled = true;
 		internal virtual bool Raycast(Ray ray, out float distance) { distance = 0; return false; }
 	}
 
@@ -239,11 +237,10 @@ namespace UnityEngine
 				foreach (Collider c in o.GetComponents<Collider>())
 				{
 					float d;
-					if (c.enabled && c.Raycast(ray, out d) && d < best)
+					if (c.Raycast(ray, out d) && d < best)
 					{
 						best = d;
 						hit.collider = c;
-						hit.distance = d;
 						hit.point = ray.GetPoint(d);
 					}
 				}
