@@ -30,8 +30,7 @@ public class CalibrationTests
 		File.Delete(saved);
 
 		Assert.Equal(2048, bytes.Length);
-		int fuelMapOffset = (int)Marshal.OffsetOf<ConfigurationDataLayout_001>("fuelMap");
-		Assert.Equal(4321, BitConverter.ToUInt16(bytes, fuelMapOffset + 17 * 2));
+		Assert.Equal(4321, Tuner.Cell(bytes, "fuelMap", 17));
 	}
 
 	[Fact]

@@ -2,13 +2,10 @@ using System;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Xunit;
 
 public class EcuLinkTests
 {
-	static int OffsetOf(string field) { return (int)Marshal.OffsetOf<ConfigurationDataLayout_001>(field); }
-
 	/// <summary>Starts the tuner on the ECU stand-in, loads the ECU's image and waits for live data.</summary>
 	internal static Tuner Connected(byte[] image = null)
 	{
@@ -71,7 +68,7 @@ public class EcuLinkTests
 	public void OldCodeVersionShowsMismatch()
 	{
 		byte[] image = File.ReadAllBytes(Path.Combine(Tuner.RepositoryRoot, "Assets", "Resources", "Sample.augee"));
-		BitConverter.GetBytes((ushort)106).CopyTo(image, OffsetOf("codeVersion"));
+		BitConverter.GetBytes((ushort)106).CopyTo(image, Tuner.OffsetOf("codeVersion"));
 		using (Tuner t = Connected(image))
 		{
 			Assert.Contains(t.Screen(), l => l.Contains("Box \"ECU/3D Tune Version Mismatch\""));
@@ -154,10 +151,9 @@ public class EcuLinkTests
 			t.Quit();
 
 			byte[] sample = File.ReadAllBytes(t.PathOf("Assets/Resources/Sample.augee")), saved = File.ReadAllBytes(t.PathOf("ecu.augee"));
-			int[] changed = Enumerable.Range(0, 256).Where(i => BitConverter.ToUInt16(saved, OffsetOf("fuelMap") + 2 * i) != BitConverter.ToUInt16(sample, OffsetOf("fuelMap") + 2 * i)).ToArray();
+			int[] changed = Enumerable.Range(0, 256).Where(i => Tuner.Cell(saved, "fuelMap", i) != Tuner.Cell(sample, "fuelMap", i)).ToArray();
 			Assert.Single(changed);
-			int cell = OffsetOf("fuelMap") + 2 * changed[0];
-			Assert.Equal(BitConverter.ToUInt16(sample, cell) + 1, BitConverter.ToUInt16(saved, cell));
+			Assert.Equal(Tuner.Cell(sample, "fuelMap", changed[0]) + 1, Tuner.Cell(saved, "fuelMap", changed[0]));
 		}
 	}
 
@@ -230,7 +226,7 @@ public class EcuLinkTests
 		using (Tuner t = Connected())
 		{
 			// Options at the front and the reserved tail differ: 2000 bytes apart.
-			image[OffsetOf("ECUOptions") + 4] ^= 1;
+			image[Tuner.OffsetOf("ECUOptions") + 4] ^= 1;
 			image[2040] = 7;
 			Directory.CreateDirectory(t.PathOf("eeprom"));
 			File.WriteAllBytes(t.PathOf("eeprom/far.augee"), image);
@@ -244,7 +240,7 @@ public class EcuLinkTests
 			t.Quit();
 			string[] writes = File.ReadAllLines(t.PathOf("ecu.log")).Where(l => l.StartsWith("RAM written")).ToArray();
 			// The first packet is capped at 1024 less its header; the next covers what still differs.
-			Assert.Equal(new[] { "RAM written: 1014 bytes from " + (OffsetOf("ECUOptions") + 4), "RAM written: 1 bytes from 2040" }, writes);
+			Assert.Equal(new[] { "RAM written: 1014 bytes from " + (Tuner.OffsetOf("ECUOptions") + 4), "RAM written: 1 bytes from 2040" }, writes);
 		}
 	}
 }

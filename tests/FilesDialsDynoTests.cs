@@ -4,20 +4,11 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Text;
 using Xunit;
 
 public class FilesDialsDynoTests
 {
-	static int OffsetOf(string field) { return (int)Marshal.OffsetOf<ConfigurationDataLayout_001>(field); }
-
-	static void TypeAfter(Tuner t, int n, string text, params string[] parts)
-	{
-		t.Send("type " + (Tuner.Control(t.Screen(), parts) + n) + " " + text);
-		t.Wait(0.1);
-	}
-
 	static void Load(Tuner t, string menuEntry, string file)
 	{
 		t.Menu("File", menuEntry);
@@ -30,7 +21,7 @@ public class FilesDialsDynoTests
 	public void FilesSaveWithoutOverwritingAndLoadBinaryAndXml()
 	{
 		byte[] changed = File.ReadAllBytes(Path.Combine(Tuner.RepositoryRoot, "Assets", "Resources", "Sample.augee"));
-		BitConverter.GetBytes((ushort)1234).CopyTo(changed, OffsetOf("fuelMap"));
+		BitConverter.GetBytes((ushort)1234).CopyTo(changed, Tuner.OffsetOf("fuelMap"));
 		using (Tuner t = new Tuner())
 		{
 			t.Start(editor: true);
@@ -64,7 +55,7 @@ public class FilesDialsDynoTests
 			File.WriteAllText(t.PathOf("eeprom/other.augml"), xml.Replace("<configDataLayoutVersion>2<", "<configDataLayoutVersion>7<"));
 			Load(t, "Load AugML", "map.augml");
 			t.Wait(0.2);
-			Assert.Equal(2345, BitConverter.ToUInt16(t.SaveMap("xml"), OffsetOf("fuelMap")));
+			Assert.Equal(2345, Tuner.Cell(t.SaveMap("xml"), "fuelMap", 0));
 
 			// An unknown layout version loads no grids.
 			Load(t, "Load AugML", "other.augml");
@@ -111,7 +102,7 @@ public class FilesDialsDynoTests
 			Assert.EndsWith(" mBar", Tuner.After(screen, 2, "Window \"Manifold Pressure\""));
 
 			t.Press("Button \"Set Alarm\"");
-			TypeAfter(t, 1, "100", "Label \"Max:\"");
+			t.TypeAfter(1, "100", "Label \"Max:\"");
 			t.Press("Button \"Set\"");
 			t.Press("Button \"Disabled\"");
 			t.Wait(0.5);
@@ -121,7 +112,7 @@ public class FilesDialsDynoTests
 			// The dial shakes: it is drawn a few pixels off its place.
 			Assert.Contains(Enumerable.Range(0, 3).Select(i => t.Screen().First(l => l.Contains("Window \"Manifold Pressure\""))), l => !l.Contains("(500,320,"));
 
-			TypeAfter(t, 1, "5000", "Label \"Max:\"");   // clamped to the stream's 3000
+			t.TypeAfter(1, "5000", "Label \"Max:\"");   // clamped to the stream's 3000
 			t.Press("Button \"Set\"");
 			t.Wait(0.3);
 			screen = t.Screen();
@@ -154,10 +145,10 @@ public class FilesDialsDynoTests
 			t.Press("Button \"Set Dial\"");
 			t.Press("Button \"Manifold Pressure\"");
 			t.Press("Button \"Set Alarm\"");
-			TypeAfter(t, 1, "2000", "Label \"Max:\"");
+			t.TypeAfter(1, "2000", "Label \"Max:\"");
 			t.Press("Button \"Set\"");
-			TypeAfter(t, 1, "2500", "Label \"Min:\"");   // over the alarm max: held at 2000
-			TypeAfter(t, 1, "1000", "Label \"Max:\"");   // under the new min: raised to it
+			t.TypeAfter(1, "2500", "Label \"Min:\"");   // over the alarm max: held at 2000
+			t.TypeAfter(1, "1000", "Label \"Max:\"");   // under the new min: raised to it
 			t.Press("Button \"Set\"");
 			var screen = t.Screen();
 			Assert.Equal("2000", Tuner.After(screen, 2, "Label \"Min:\""));
@@ -176,7 +167,7 @@ public class FilesDialsDynoTests
 			var screen = t.Screen();
 			Assert.Contains(screen, l => l.Contains("Label \"Injector Flow (cc/min)\""));
 			Assert.Equal("7000", Tuner.After(screen, 2, "Label \"Rev Limit (RPM)\""));
-			TypeAfter(t, 1, "20000", "Label \"Rev Limit (RPM)\"");
+			t.TypeAfter(1, "20000", "Label \"Rev Limit (RPM)\"");
 			t.Send("press " + (Tuner.Control(t.Screen(), "Label \"Rev Limit (RPM)\"") + 3));
 			t.WaitFor("Auto Update EEPROM");
 			t.WaitFor("No EEPROM Data Changed");
@@ -186,7 +177,7 @@ public class FilesDialsDynoTests
 			t.WaitFor("No EEPROM Data Changed");
 			t.Quit();
 			string[] writes = File.ReadAllLines(t.PathOf("ecu.log")).Where(l => l.StartsWith("RAM written")).ToArray();
-			Assert.Equal(new[] { "RAM written: 2 bytes from " + (OffsetOf("ECUOptions") + 8), "RAM written: 1 bytes from " + (OffsetOf("ECUOptions") + 10) }, writes);
+			Assert.Equal(new[] { "RAM written: 2 bytes from " + (Tuner.OffsetOf("ECUOptions") + 8), "RAM written: 1 bytes from " + (Tuner.OffsetOf("ECUOptions") + 10) }, writes);
 		}
 	}
 

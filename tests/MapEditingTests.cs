@@ -1,13 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Xunit;
 
 public class MapEditingTests
 {
-	static int Cell(byte[] map, string field, int i) { return BitConverter.ToUInt16(map, (int)Marshal.OffsetOf<ConfigurationDataLayout_001>(field) + 2 * i); }
-	static int Byte(byte[] map, string field, int i) { return map[(int)Marshal.OffsetOf<ConfigurationDataLayout_001>(field) + i]; }
+	static int Byte(byte[] map, string field, int i) { return map[Tuner.OffsetOf(field) + i]; }
 
 	/// <summary>Editor mode with every point labelled; the labels give where each point is drawn.</summary>
 	static Tuner Labelled(string gridKey = null)
@@ -62,8 +60,8 @@ public class MapEditingTests
 			byte[] map = t.SaveMap("edit");
 			t.Quit();
 			// 3 ms is first reached at raw 749 (2.996 rounds to 3).
-			Assert.Equal(new[] { 526, 564, 749 }, Enumerable.Range(0, 3).Select(i => Cell(map, "fuelMap", i)));
-			Assert.InRange(Cell(map, "fuelMap", 3), 590, 619);  // 620 × (1 - deltaTime / 5)
+			Assert.Equal(new[] { 526, 564, 749 }, Enumerable.Range(0, 3).Select(i => Tuner.Cell(map, "fuelMap", i)));
+			Assert.InRange(Tuner.Cell(map, "fuelMap", 3), 590, 619);  // 620 × (1 - deltaTime / 5)
 		}
 	}
 
@@ -87,9 +85,9 @@ public class MapEditingTests
 			t.Wait(3.2);
 			byte[] map = t.SaveMap("edit");
 			t.Quit();
-			Assert.Equal(new[] { 475, 515, 620, 660 }, new[] { 0, 1, 16, 17 }.Select(i => Cell(map, "fuelMap", i)));
-			Assert.Equal(10000, Cell(map, "fuelMap", 2));
-			Assert.Equal(800, Cell(map, "fuelMap", 32));
+			Assert.Equal(new[] { 475, 515, 620, 660 }, new[] { 0, 1, 16, 17 }.Select(i => Tuner.Cell(map, "fuelMap", i)));
+			Assert.Equal(10000, Tuner.Cell(map, "fuelMap", 2));
+			Assert.Equal(800, Tuner.Cell(map, "fuelMap", 32));
 		}
 	}
 
@@ -114,7 +112,7 @@ public class MapEditingTests
 			Command(t, 33, "i");                          // rows 0 and 1 rise 110 over 180 mBar: 650 + 110
 			byte[] map = t.SaveMap("copied");
 			t.Quit();
-			Assert.Equal(new[] { 650, 580, 580, 760 }, new[] { 17, 2, 18, 33 }.Select(i => Cell(map, "fuelMap", i)));
+			Assert.Equal(new[] { 650, 580, 580, 760 }, new[] { 17, 2, 18, 33 }.Select(i => Tuner.Cell(map, "fuelMap", i)));
 		}
 	}
 

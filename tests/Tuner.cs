@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Xunit;
 
@@ -149,13 +150,29 @@ public sealed class Tuner : IDisposable
 		return lines;
 	}
 
-	/// <summary>Number of the first control listed whose line holds all the parts.</summary>
-	public static int Control(List<string> screen, params string[] parts)
+	/// <summary>Where a field of the calibration layout starts in the 2048-byte image.</summary>
+	public static int OffsetOf(string field) { return (int)Marshal.OffsetOf<ConfigurationDataLayout_001>(field); }
+
+	/// <summary>Entry i of a field of 16-bit values in an image.</summary>
+	public static int Cell(byte[] image, string field, int i) { return BitConverter.ToUInt16(image, OffsetOf(field) + 2 * i); }
+
+	/// <summary>The line of the first control listed that holds all the parts.</summary>
+	static string ControlLine(List<string> screen, string[] parts)
 	{
 		string line = screen.FirstOrDefault(l => l.StartsWith("[") && parts.All(p => l.Contains(p)));
 		Assert.True(line != null, "no control with " + string.Join(" ", parts) + " in\n" + string.Join("\n", screen));
+		return line;
+	}
+
+	/// <summary>Number of the first control listed whose line holds all the parts.</summary>
+	public static int Control(List<string> screen, params string[] parts)
+	{
+		string line = ControlLine(screen, parts);
 		return int.Parse(line.Substring(1, line.IndexOf(']') - 1));
 	}
+
+	/// <summary>The GUI rect that ends a listed control's line: x, y, width, height.</summary>
+	static float[] RectOf(string line) { return line.Substring(line.LastIndexOf('(') + 1).TrimEnd(')').Split(',').Select(float.Parse).ToArray(); }
 
 	/// <summary>The text of the control n places after the first one that holds all the parts.</summary>
 	public static string After(List<string> screen, int n, params string[] parts)
@@ -171,15 +188,16 @@ public sealed class Tuner : IDisposable
 	}
 
 	public void Press(params string[] parts) { Send("press " + Control(Screen(), parts)); Wait(0.1); }
-	public void Type(string text, params string[] parts) { Send("type " + Control(Screen(), parts) + " " + text); Wait(0.1); }
+	public void Type(string text, params string[] parts) { TypeAfter(0, text, parts); }
+	/// <summary>Types into the text field n places after the first control that holds all the parts.</summary>
+	public void TypeAfter(int n, string text, params string[] parts) { Send("type " + (Control(Screen(), parts) + n) + " " + text); Wait(0.1); }
 
 	/// <summary>Clicks the centre of a GUI rect given in GUI coordinates (origin top left).</summary>
 	public void ClickControl(params string[] parts) { ClickControl(true, parts); }
 	public void ClickControl(bool settle, params string[] parts)
 	{
-		string line = Screen().First(l => l.StartsWith("[") && parts.All(p => l.Contains(p)));
-		string[] r = line.Substring(line.LastIndexOf('(') + 1).TrimEnd(')').Split(',');
-		float x = float.Parse(r[0]) + float.Parse(r[2]) / 2, y = float.Parse(r[1]) + float.Parse(r[3]) / 2;
+		float[] r = RectOf(ControlLine(Screen(), parts));
+		float x = r[0] + r[2] / 2, y = r[1] + r[3] / 2;
 		Send("click " + (int)x + " " + (int)(720 - y));
 		if (settle) Wait(0.1);
 	}
@@ -196,8 +214,8 @@ public sealed class Tuner : IDisposable
 	{
 		return screen.Where(l => l.Contains("] Label \"") && l.Contains(unit + "\" (")).Select(l =>
 		{
-			string[] r = l.Substring(l.LastIndexOf('(') + 1).TrimEnd(')').Split(',');
-			return (l.Split('"')[1], float.Parse(r[0]), float.Parse(r[1]));
+			float[] r = RectOf(l);
+			return (l.Split('"')[1], r[0], r[1]);
 		}).ToList();
 	}
 

@@ -28,9 +28,7 @@ while (true)
 	int size = Math.Clamp((int)header.packetHeader.packetSize, headerSize, request.Length);
 	Read(request, headerSize, size - headerSize);
 
-	byte[] checkedBytes = new byte[size - crcHeaderSize];
-	Array.Copy(request, crcHeaderSize, checkedBytes, 0, checkedBytes.Length);
-	ushort lrc = VelroTroInteropServices.CalculateLRC(checkedBytes);
+	ushort lrc = Lrc(request, size);
 	if (lrc != header.packetHeader.crcHeader.crc16)
 	{
 		USARTWriteToRamHeader_001 fail = new USARTWriteToRamHeader_001();
@@ -94,6 +92,14 @@ ConfigurationDataLayout_001 Config()
 	return (ConfigurationDataLayout_001)VelroTroInteropServices.BytesToStruct(ram, typeof(ConfigurationDataLayout_001));
 }
 
+// The LRC of a packet of size bytes covers all that follows its CRC header.
+ushort Lrc(byte[] packet, int size)
+{
+	byte[] checkedBytes = new byte[size - crcHeaderSize];
+	Array.Copy(packet, crcHeaderSize, checkedBytes, 0, checkedBytes.Length);
+	return VelroTroInteropServices.CalculateLRC(checkedBytes);
+}
+
 // Sets the reply's size, command byte and LRC, then sends it.
 void Reply(byte[] reply, byte command = 0)
 {
@@ -101,9 +107,7 @@ void Reply(byte[] reply, byte command = 0)
 	h.packetHeader.packetSize = (ushort)reply.Length;
 	if (command != 0) h.commandByte = command;
 	Array.Copy(VelroTroInteropServices.StructToBytes(h), reply, headerSize);
-	byte[] checkedBytes = new byte[reply.Length - crcHeaderSize];
-	Array.Copy(reply, crcHeaderSize, checkedBytes, 0, checkedBytes.Length);
-	h.packetHeader.crcHeader.crc16 = VelroTroInteropServices.CalculateLRC(checkedBytes);
+	h.packetHeader.crcHeader.crc16 = Lrc(reply, reply.Length);
 	Array.Copy(VelroTroInteropServices.StructToBytes(h), reply, headerSize);
 	port.Write(reply, 0, reply.Length);
 }

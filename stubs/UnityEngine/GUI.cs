@@ -125,7 +125,8 @@ namespace UnityEngine
 		}
 
 		public static bool Button(Rect position, string text) { return Clicked(Record("Button", text, position)); }
-		public static bool Toggle(Rect position, bool value, string text) { return Clicked(Record("Toggle", text + (value ? " [x]" : " [ ]"), position)) ? !value : value; }
+		public static bool Toggle(Rect position, bool value, string text) { return Toggle((Rect?)position, value, text); }
+		internal static bool Toggle(Rect? position, bool value, string text) { return Clicked(Record("Toggle", text + (value ? " [x]" : " [ ]"), position)) ? !value : value; }
 		public static void Box(Rect position, string text) { Record("Box", text, position); }
 		public static void Box(Rect position, string text, GUIStyle style) { Record("Box", text, position); }
 		public static void Label(Rect position, string text, GUIStyle style) { Record("Label", text, position); }
@@ -193,7 +194,7 @@ namespace UnityEngine
 		public static void Label(string text, params GUILayoutOption[] options) { GUI.Record("Label", text, null); }
 		public static void Box(string text, params GUILayoutOption[] options) { GUI.Record("Box", text, null); }
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Clicked(GUI.Record("Button", text, null)); }
-		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Clicked(GUI.Record("Toggle", text + (value ? " [x]" : " [ ]"), null)) ? !value : value; }
+		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Toggle(null, value, text); }
 		public static string TextField(string text, params GUILayoutOption[] options) { return GUI.Typed(GUI.Record("TextField", text, null), text, int.MaxValue); }
 	}
 }

@@ -62,7 +62,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				foreach (KeyCode k in keys) if (!previousKeys.Contains(k)) return true;
+				if (KeyDownThisFrame() != KeyCode.None) return true;
 				for (int b = 0; b < buttons.Length; b++) if (GetMouseButtonDown(b)) return true;
 				return false;
 			}

@@ -284,18 +284,11 @@ namespace UnityEngine
 					busyUntilTime = Time.time + F(w[1]);
 					break;
 				case "key":
-					{
-						KeyCode k = Input.FromName(w[1]);
-						Input.keys.Add(k);
-						Later(1, 0, () => Input.keys.Remove(k));
-						busyUntilFrame = frame + 1;
-					}
-					break;
 				case "hold":
 					{
 						KeyCode k = Input.FromName(w[1]);
 						Input.keys.Add(k);
-						Later(1, F(w[2]), () => Input.keys.Remove(k));
+						Later(1, w[0] == "hold" ? F(w[2]) : 0, () => Input.keys.Remove(k));
 						busyUntilFrame = frame + 1;
 					}
 					break;
