@@ -35,12 +35,12 @@ public class CameraPort : DragMenu
 		renderRect = new Rect(0, 0, width, height);
 	}
 
-	void OnEnabled()
+	void OnEnable()
 	{
 		orthoCamera.gameObject.SetActive(true);
 	}
 	
-	void OnDisabled()
+	void OnDisable()
 	{
 		orthoCamera.gameObject.SetActive(false);
 	}
@@ -130,6 +130,7 @@ public class CameraPort : DragMenu
         {
 			orthoCamera.enabled = true;
 
+			if (renderTexture != null) UnityEngine.Object.Destroy(renderTexture);
 			renderTexture = new RenderTexture(width, height, 24, RenderTextureFormat.ARGB32);
 			orthoCamera.targetTexture = renderTexture;
         }

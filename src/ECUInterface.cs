@@ -363,8 +363,9 @@ public class VelroTroECUInterface_001
 
 
                     }
+                    if (serialRxBufferPosition == 2048)
                     {
-                        // The image is decoded here even after a size error; the version mismatch
+                        // The image is decoded only when its size is right; the version mismatch
                         // is only logged.
                         ConfigurationDataLayout_001 configData = (ConfigurationDataLayout_001)VelroTroInteropServices.BytesToStruct(eeprom, typeof(ConfigurationDataLayout_001));
 

@@ -240,10 +240,13 @@ public class FileBrowser : DragMenu {
 
             try{
 				Debug.Log("writing file");
-				VelrotroConfigDataHandler.SaveActiveConfigDataXML(filepath);
+				if(!VelrotroConfigDataHandler.SaveActiveConfigDataXML(filepath))
+					throw new IOException("Save XML failed");
 				
             }
             catch{
+				GridFlags.message = true;
+				GridFlags.messageText = "Failed to save file";
             }
 		}
 		else {		
@@ -265,6 +268,8 @@ public class FileBrowser : DragMenu {
 
 			}
 			catch{
+				GridFlags.message = true;
+				GridFlags.messageText = "Failed to save file";
 			}
 		}
 	}

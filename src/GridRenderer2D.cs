@@ -357,7 +357,7 @@ public class GridRenderer2D : GridRenderer
                         // bottom left, so y is flipped.
                         r.y = Camera.main.pixelHeight - mPos.y - 10f;
 
-                        int labelSize = 2 + (int)(1f - mPos.z / UIManager.camDistMax * 10f);
+                        int labelSize = 2 + (int)((1f - mPos.z / UIManager.camDistMax) * 10f);
 
                         if (labelSize < 4)
                         {
@@ -431,10 +431,11 @@ public class GridRenderer2D : GridRenderer
 		rightValue = xStepArray[xStepArray.Length-1];
 
 		// Stops before anything is instantiated when the lengths disagree, leaving the renderer
-		// with a grid set but no handles.
+		// with no grid set.
 		if (vx != heightValues.Length)
 		{
 			Debug.Log("The length of x step array does not match the number of points in the height values array.");
+			mCurrentGrid = null;
 
 			return;
 		}
@@ -903,12 +904,13 @@ public class GridRenderer2D : GridRenderer
     }
 	
 	/// <summary>
-	/// Inserts the id in ascending order. A point that is already selected is inserted again.
+	/// Inserts the id in ascending order. A point that is already selected is not inserted again.
 	/// </summary>
 	private void SelectPoint(int id)
 	{
 		bool test = false;
 		int i=0;
+		if (selectList.Contains(id)) return;
 		
 		// find spot and insert
 		while (i<selectList.Count && test == false)

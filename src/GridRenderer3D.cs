@@ -175,7 +175,7 @@ public class GridRenderer3D : GridRenderer {
 		
 		// Commands are a one-character operator followed by a number. + - = take a human-readable
 		// value converted to raw; * and / take a plain factor; l, d and i copy or extrapolate from
-		// neighbouring cells. A parse failure is logged and no edit is applied.
+		// neighbouring cells. A parse failure, or / with 0, is logged and no edit is applied.
 		if(executeCommand) {
 			try {
 				switch(commandString[0]) {
@@ -228,6 +228,7 @@ public class GridRenderer3D : GridRenderer {
 					numString = commandString.Substring(1);
 					value = float.Parse(numString);
 					Debug.Log("Command number: " + value);
+					if(value == 0) throw new DivideByZeroException();
 
 					applyEdit = 5;
 					applyVal = value;
@@ -379,8 +380,8 @@ public class GridRenderer3D : GridRenderer {
                                     break;
                                 case 3:
                                     // Integer truncation: multiplying or dividing shrinks small
-                                    // values toward zero. A factor of 0 makes case 5 give a
-                                    // non-finite value before the cast.
+                                    // values toward zero. A divisor of 0 is refused when the
+                                    // command is read.
                                     heightValues[selectList[i]] = (int)(heightValues[selectList[i]] * applyVal);
                                     break;
                                 case 4:
@@ -497,7 +498,7 @@ public class GridRenderer3D : GridRenderer {
 						zLineRenderers[drag.y].SetPosition(drag.x, dP);
 						
 						// Update x label text positions
-						float yC = (verts[(vx-1)*vy].y + verts[0].y)*0.5f;
+						float yC = (verts[(vy-1)*vx].y + verts[0].y)*0.5f;
 						Vector3 tempPos;
 						TextMesh tempText = (GameObject.Find("ZLabelText")).GetComponent<TextMesh>();
 						tempPos = (tempText).transform.position;
@@ -517,7 +518,7 @@ public class GridRenderer3D : GridRenderer {
 						tempPos.y = yC;
 						(tempText).transform.position = tempPos;
 						
-						yC = (verts[(vx-1)*vy].y + verts[vx*vy-1].y)*0.5f;
+						yC = (verts[(vy-1)*vx].y + verts[vx*vy-1].y)*0.5f;
 						tempText = (GameObject.Find("XLabelText2")).GetComponent<TextMesh>();
 						tempPos = (tempText).transform.position;
 						tempPos.y = yC;
@@ -815,9 +816,10 @@ public class GridRenderer3D : GridRenderer {
 		zLineRenderers = new LineRenderer[vy];
 		
 		// The data must hold exactly vx*vy points, laid out row by row in z with x varying
-		// fastest; otherwise loading stops partway.
+		// fastest; otherwise loading stops partway and no grid is left set.
 		if(vx*vy != heightValues.Length) {
 			Debug.Log("The length of x and z step arrays does not match the number of points in the height values array.");
+			mCurrentGrid = null;
 			return;
 		}
 		
@@ -862,10 +864,10 @@ public class GridRenderer3D : GridRenderer {
 		float zRatio = HeightConst/(zStepArray[vy-1] - zStepArray[0]);
 		
 		float smallestGap = MinGapConst;
-		// Loops up to vx over both the x and z arrays.
-		for(int t=1; t<vx; t++) {
-			float tempGap = (xStepArray[t] - xStepArray[t-1]) * xRatio;
-			float tempGap2 = (zStepArray[t] - zStepArray[t-1]) * zRatio;
+		// Loops over the longer of the x and z arrays; the shorter one stops at its own end.
+		for(int t=1; t<Mathf.Max(vx, vy); t++) {
+			float tempGap = (t < vx) ? (xStepArray[t] - xStepArray[t-1]) * xRatio : smallestGap;
+			float tempGap2 = (t < vy) ? (zStepArray[t] - zStepArray[t-1]) * zRatio : smallestGap;
 			
 			if(tempGap < smallestGap)
 				smallestGap = tempGap;
@@ -1048,9 +1050,8 @@ public class GridRenderer3D : GridRenderer {
 			int yCo;
 			
 			for(yCo=0; yCo<vy; yCo++) {
-				// Uses stride vy to walk a column, which matches the mesh rows only when vx equals
-				// vy.
-				Vector3 tempY = selectionPoints[(yCo * vy) + i].transform.position;
+				// Walks column i with the mesh's row stride vx.
+				Vector3 tempY = selectionPoints[(yCo * vx) + i].transform.position;
 				tempY.y += .25f;
 				xLineRenderers[i].SetPosition(yCo, tempY);
 			}
@@ -1106,18 +1107,18 @@ public class GridRenderer3D : GridRenderer {
 			zLineRenderers[j] = zTextArray[j].AddComponent<LineRenderer>();
 			
 			(zLineRenderers[j]).material = mat;
-			zLineRenderers[j].positionCount = vy;
+			zLineRenderers[j].positionCount = vx;
 			zLineRenderers[j].startWidth = .3f; zLineRenderers[j].endWidth = .3f;
 			zLineRenderers[j].startColor = Color.black; zLineRenderers[j].endColor = Color.black;
 			
 			for(int i=0; i<vx; i++) {
-				Vector3 tempY = selectionPoints[(j*vy) + i].transform.position;
+				Vector3 tempY = selectionPoints[(j*vx) + i].transform.position;
 				tempY.y += .25f;
 				zLineRenderers[j].SetPosition(i, tempY); 
 			}
 		}
 		
-		float yC = (verts[(vx-1)*vy].y + verts[0].y)*0.5f;
+		float yC = (verts[(vy-1)*vx].y + verts[0].y)*0.5f;
 		
 		xTextTemp = (GameObject.Find("ZLabelText")).GetComponent<TextMesh>() as TextMesh;
 		xTextTemp.text = mCurrentGrid.zStepLabel;
@@ -1138,7 +1139,7 @@ public class GridRenderer3D : GridRenderer {
 		(xTextTemp).transform.position = new Vector3(limitX+8,yC,0);
 		
 		
-		yC = (verts[(vx-1)*vy].y + verts[vx*vy-1].y)*0.5f;
+		yC = (verts[(vy-1)*vx].y + verts[vx*vy-1].y)*0.5f;
 		
 		xTextTemp = (GameObject.Find("XLabelText2")).GetComponent<TextMesh>() as TextMesh;
 		xTextTemp.text = mCurrentGrid.xStepLabel;
@@ -1453,12 +1454,12 @@ public class GridRenderer3D : GridRenderer {
 		gridPos = (axisPos.x - mGridAxisLeft) / (mGridAxisRight - mGridAxisLeft);
 		
 		for(int i=0; i<vy; i++) {
-			Drag tD = selectionPoints[step + (vy*i)].GetComponent<Drag>();
+			Drag tD = selectionPoints[step + (vx*i)].GetComponent<Drag>();
 			
 			Vector3 localPos = tD.transform.position;
 			localPos.x = dragC.transform.position.x;
 			
-			verts[step + (vy*i)] = localPos;
+			verts[step + (vx*i)] = localPos;
 			
 			tD.transform.position = localPos;
 			
@@ -1474,9 +1475,8 @@ public class GridRenderer3D : GridRenderer {
 		gridMesh.RecalculateNormals();
 		gridMesh.RecalculateBounds();
 		
-		// The breakpoint is computed as a fraction of (max - min) without adding min back, so it
-		// is only the absolute raw value when minXStepRaw is 0.
-		xStepArray[step] = (int)((mCurrentGrid.maxXStepRaw - mCurrentGrid.minXStepRaw) * gridPos);
+		// The breakpoint is the same fraction of the raw range from minXStepRaw to maxXStepRaw.
+		xStepArray[step] = (int)(mCurrentGrid.minXStepRaw + (mCurrentGrid.maxXStepRaw - mCurrentGrid.minXStepRaw) * gridPos);
 			
 		tM = xTextArray[step].GetComponent("TextMesh") as TextMesh;
 			tM.text = xStepConvertedArray[xStepArray[step]].ToString("0.#");
@@ -1594,9 +1594,8 @@ public class GridRenderer3D : GridRenderer {
 		gridMesh.RecalculateNormals();
 		gridMesh.RecalculateBounds();
 		
-		// The same fraction-of-span rule as for x; it matches the raw value only when minZStepRaw
-		// is 0.
-		zStepArray[step] = (int)((mCurrentGrid.maxZStepRaw - mCurrentGrid.minZStepRaw) * gridPos );
+		// The same fraction-of-range rule as for x, from minZStepRaw.
+		zStepArray[step] = (int)(mCurrentGrid.minZStepRaw + (mCurrentGrid.maxZStepRaw - mCurrentGrid.minZStepRaw) * gridPos );
 		  
 		tM = zTextArray[step].GetComponent("TextMesh") as TextMesh;
 			tM.text = zStepConvertedArray[zStepArray[step]].ToString("0.#");
@@ -1953,15 +1952,14 @@ public class GridRenderer3D : GridRenderer {
 			}
 			
 			for(; y<vy-1; y++) {
-				if(hit.point.z <= verts[y].z) {
+				if(hit.point.z <= verts[y*vx].z) {
 					break;
 				}
 			}
 			// Interpolate within the quad the mouse is over
 			float xT = (hit.point.x - verts[x-1].x)/(verts[x].x - verts[x-1].x);
-			// Row offsets here step by vy, while the mesh is laid out with stride vx; this matches
-			// the mesh only when vx equals vy.
-			float zT = (hit.point.z - verts[x + (vy * (y-1))].z)/(verts[x + (vy * y)].z - verts[x + (vy * (y-1))].z);
+			// Rows are vx vertices apart, as the mesh is laid out.
+			float zT = (hit.point.z - verts[x + (vx * (y-1))].z)/(verts[x + (vx * y)].z - verts[x + (vx * (y-1))].z);
 			
 			LerpGridHeight(xT, zT, x, y);
 		}

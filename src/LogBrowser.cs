@@ -46,7 +46,6 @@ public class LogBrowser : DragMenu {
 		GUILayout.BeginArea (mBackgroundRect,"Load Data Log",GUI.skin.window);
 
 		scrollPosition = GUILayout.BeginScrollView(scrollPosition, GUILayout.Width(385), GUILayout.Height(250));
-        // files is not null-checked; SearchDirForFiles throws if "log" is missing.
         for (var counter = (int)0; counter < files.Length; ++counter)
         {
             GUILayout.BeginHorizontal();
@@ -79,9 +78,9 @@ public class LogBrowser : DragMenu {
 	public static string[] SearchDirForFiles()
     {
         List<string> files = new List<string>();
-		// The "*.csv*" pattern also matches longer extensions, but the last four characters are
-		// always cut off below, so those names do not map back to their files.
-		files.AddRange(System.IO.Directory.GetFiles("log","*.csv*"));
+		// No "log" folder yet means no logs.
+		if (!Directory.Exists("log")) return files.ToArray();
+		files.AddRange(System.IO.Directory.GetFiles("log","*.csv"));
         for (var counter = (int)0; counter < files.Count; ++counter)
         {
 			files[counter] = System.IO.Path.GetFileName(files[counter]);
@@ -95,7 +94,7 @@ public class LogBrowser : DragMenu {
 
 	void LoadFile(string filename){
 		string ext = ".csv";
-		string folder = ".\\log\\";
+		string folder = "log" + Path.DirectorySeparatorChar;
 		string path = folder + filename + ext;
 		string contents = string.Empty;
 		

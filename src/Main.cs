@@ -28,8 +28,8 @@ public class Main : MonoBehaviour
 	public bool mapLoaded = false;
 
     /// <summary>
-    /// Runs on a background thread every 500 ms until runLogThread is cleared; any exception ends
-    /// the loop silently.
+    /// Runs on a background thread every 500 ms until runLogThread is cleared; any other exception
+    /// ends the loop with the CSV logging warning.
     /// </summary>
     void SaveLogData()
     {
@@ -46,6 +46,8 @@ public class Main : MonoBehaviour
         }
         catch
         {
+            GridFlags.message = true;
+            GridFlags.messageText = "WARNING: CSV logging failure.";
         }
     }
 
@@ -381,8 +383,9 @@ public class Main : MonoBehaviour
 
         if (newUDPData && GridFlags.dynoInterfaceEnabled)
         {
-            VelroTroLiveDataManager_001.ProcessDynoDataPacket(lastReceivedUDPPacket);
+            // Cleared before the packet is read, so a packet arriving meanwhile is not lost.
             newUDPData = false;
+            VelroTroLiveDataManager_001.ProcessDynoDataPacket(lastReceivedUDPPacket);
         }
 
 

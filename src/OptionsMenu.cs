@@ -29,8 +29,8 @@ public class OptionsMenu : DragMenu {
 
         // Text fields keep their own strings so partial input survives between frames; the value
         // changes only on Set.
-        pInputStats = new string[pStats.Length];
-        for (int i = 0; i < pStats.Length; ++i)
+        pInputStats = new string[pStats == null ? 0 : pStats.Length];
+        for (int i = 0; i < pInputStats.Length; ++i)
         {
             pInputStats[i] = pStats[i].ToString();
         }

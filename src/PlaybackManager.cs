@@ -58,9 +58,9 @@ public class PlaybackManager : MonoBehaviour
 			{
 				GridFlags.message = true;
 				GridFlags.messageText = "Failed to find shader";
-				// If the shader is missing, Awake returns early, leaving later renderers and all
-				// styles unset.
-				return;
+				// If the shader is missing, the renderer stays without a material and Awake goes on,
+				// so the later renderers and all styles are still set.
+				continue;
 			}
 		}
 
@@ -249,9 +249,9 @@ public class PlaybackManager : MonoBehaviour
 			int startOffset = dataLen - 1;
 			float pxWidth = 0;
 			
-			// Walks back from the newest sample until the span exceeds the plot width; sample 0 is
-			// never reached.
-			for (; startOffset > 1; --startOffset)
+			// Walks back from the newest sample until the span exceeds the plot width, or down to
+			// sample 0 when the whole history fits.
+			for (; startOffset >= 0; --startOffset)
 			{
 				pxWidth = (streamData.streamItems[dataLen - 1].timeFromStartMs - streamData.streamItems[startOffset].timeFromStartMs) * widthPerSec;
 				showSamples++;
@@ -260,6 +260,7 @@ public class PlaybackManager : MonoBehaviour
 					break;
 				}
 			}
+			startOffset = Mathf.Max(startOffset, 0);
 
 			lineRenderer.positionCount = showSamples;
 			for (int s = 0; s < showSamples; ++s)
@@ -293,6 +294,7 @@ public class PlaybackManager : MonoBehaviour
 				{
 					bShowing = !bShowing;
 					nPlayback = i;
+					dropDownGridInt = -1;
 				}
 
 				GUI.Box(new Rect(102, 80+(i*40)+2, 16, 16), string.Empty, mpStyles3[i]);
@@ -312,6 +314,7 @@ public class PlaybackManager : MonoBehaviour
 				{
 					bShowing = !bShowing;
 					nPlayback = i;
+					dropDownGridInt = -1;
 				}
 
 				GUI.Box(new Rect(102, 80+(i*40)+2, 16, 16), string.Empty, mpStyles3[i]);
@@ -324,7 +327,8 @@ public class PlaybackManager : MonoBehaviour
 			
 			lastSelection = dropDownGridInt;
 			// A change of selection is found by comparing against the value from the previous
-			// frame. Entry 0 clears the channel; entry n picks data stream n - 1.
+			// frame, which a channel button resets to none. Entry 0 clears the channel; entry n
+			// picks data stream n - 1.
 			dropDownGridInt = GUI.SelectionGrid(new Rect(0, 0, 170, 30 * dropDownStrings.Length), dropDownGridInt, dropDownStrings, 1);
 			if (dropDownGridInt != lastSelection)
 			{

@@ -38,6 +38,9 @@ public static class VelroTroInteropServices
 	/// <returns>An object that will be cast to your original type</returns>
 	public static object BytesToStruct(byte[] bytes, Type t)
 	{
+		// A short array is copied into a zeroed one of the struct's size, so missing fields read 0.
+		if (bytes.Length < Marshal.SizeOf(t)) Array.Resize(ref bytes, Marshal.SizeOf(t));
+
 		// Pin the byte array for the marshaller
 		GCHandle thisGC = GCHandle.Alloc(bytes, GCHandleType.Pinned);
 		

@@ -306,8 +306,7 @@ public static class VelroTroLiveDataManager_001
         foreach (VelroTroLiveDataStream_001 ds in dataStreams)
         {
             // Only one item is dropped per packet, so each ECU stream levels off at about
-            // maxStreamItems + 1 entries. Dyno packets never trim, so this is the only place that
-            // bounds the lists.
+            // maxStreamItems + 1 entries. Dyno packets trim the same way.
             if (ds.streamItems.Count > maxStreamItems)
             {
                 ds.streamItems.RemoveAt(0);
@@ -650,6 +649,10 @@ public static class VelroTroLiveDataManager_001
             // the previous packet's values.
             foreach (VelroTroLiveDataStream_001 ds in dataStreams)
             {
+                if (ds.streamItems.Count > maxStreamItems)
+                {
+                    ds.streamItems.RemoveAt(0);
+                }
                 switch (ds.id)
                 {
                     case LiveDataTypes.DynoControlInput:
@@ -838,14 +841,14 @@ public static class VelroTroLiveDataManager_001
         TimeSpan ts = new TimeSpan(thisTicks);
 
         // write the string
-        string logString = ts.TotalSeconds.ToString() + ",";
+        string logString = ts.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
         foreach (VelroTroLiveDataStream_001 ds in dataStreams)
         {
             try
             {
                 // A stream with no items yet throws on the null item, and the catch writes 0.0 so
                 // the columns stay aligned.
-                logString = logString + GetLatestDataItemFromStream(ds).liveDataValue.ToString() + ",";
+                logString = logString + GetLatestDataItemFromStream(ds).liveDataValue.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
                 if (GetLatestDataItemFromStream(ds).liveDataValue > ds.dataMax)
                 {
                     ds.dataMax = GetLatestDataItemFromStream(ds).liveDataValue;

@@ -69,11 +69,12 @@ public static class VelrotroConfigDataHandler
         // Cleared before parsing, so a failed XML load empties the list that earlier callers hold.
         activeDataGridList.Clear();
 
+        FileStream fs = null;
         try
         {
             XmlSerializer serializer = new XmlSerializer(typeof(ConfigurationDataLayout_001));
             // Reading the XML document
-            FileStream fs = new FileStream(filename, FileMode.Open);
+            fs = new FileStream(filename, FileMode.Open);
             XmlReaderSettings settings = new XmlReaderSettings();
             // DTDs are refused and no resolver is set, so the file cannot pull in external
             // entities or documents.
@@ -86,6 +87,8 @@ public static class VelrotroConfigDataHandler
         }
         catch(Exception e)
         {
+            // Closed so a malformed file is not left locked.
+            if (fs != null) fs.Close();
             Debug.Log("Failed to load XML: " + e.Message);
             return null;
         }
@@ -163,10 +166,11 @@ public static class VelrotroConfigDataHandler
             return false;
         }
 
+        FileStream fs = null;
         try
         {
             XmlSerializer serializer = new XmlSerializer(typeof(ConfigurationDataLayout_001));
-            FileStream fs = new FileStream(path, FileMode.Create);
+            fs = new FileStream(path, FileMode.Create);
             
             serializer.Serialize(fs, activeConfigData);
              fs.Close();
@@ -174,11 +178,12 @@ public static class VelrotroConfigDataHandler
         }
         catch(Exception) 
         {
+            if (fs != null) fs.Close();
             Debug.Log("Save XML failed");
+            return false;
         }
 
     
-        // Returns true even when the catch above has logged a failed save.
         return true;
     }
 }

@@ -37,6 +37,15 @@ public class FilesDialsDynoTests
 			Assert.Equal(File.ReadAllBytes(t.PathOf("Assets/Resources/Sample.augee")), saved);
 			t.SaveMap("map");
 			Assert.True(File.Exists(t.PathOf("eeprom/map(0).augee")));
+			// A file that cannot be written is reported.
+			foreach (string entry in new[] { "Save", "Save AugML" })
+			{
+				t.Menu("File", entry);
+				t.Type("none/map", "TextField");
+				t.Press("Button \"Save\"");
+				Assert.Contains(t.Screen(), l => l.Contains("Box \"Failed to save file\""));
+				t.Press("Button \"OK\"");
+			}
 
 			File.WriteAllBytes(t.PathOf("eeprom/changed.augee"), changed);
 			Load(t, "Load", "changed.augee");
@@ -214,6 +223,12 @@ public class FilesDialsDynoTests
 			t.Menu("Data Logging");
 			t.Wait(0.3);
 			Assert.Contains(t.Screen(), l => l.Contains("Button \"Manifold Pressure\""));
+			// Each picker starts unselected: None clears a channel after None was picked for another.
+			t.ClickControl("Button \"-\"");
+			t.Press("Choice \"None\"");
+			t.ClickControl("Button \"Manifold Pressure\"");
+			t.Press("Choice \"None\"");
+			Assert.Equal(3, t.Screen().Count(l => l.Contains("Button \"-\"")));
 			t.Quit();
 		}
 	}
@@ -254,6 +269,10 @@ public class FilesDialsDynoTests
 			Assert.Equal(14.04f, Tuner.Value(screen, "Dyno Roller Power"), 2);          // 1000 rpm * 73.76 / 5252
 			Assert.Equal(28, Tuner.Value(screen, "Dyno Roller Power Averaged"));
 			Assert.Equal(0, Tuner.Value(screen, "Dyno Load"));                          // missing key reads 0
+			t.Menu("Data Logging");
+			t.ClickControl("Button \"-\"");
+			t.Press("Choice \"Dyno Speed\"");
+			Assert.Contains("line \"LineRenderer_0\" 2 points", t.Screen());           // both packets plotted
 			t.Quit();
 		}
 	}

@@ -123,11 +123,13 @@ public class MapEditingTests
 		{
 			var labels = Tuner.PointLabels(t.Screen(), "ms");
 			Assert.Equal(16, labels.Count);
-			Action<int> click = i => { t.Send("click " + (int)(labels[i].x - 9) + " " + (int)(720 - labels[i].y - 10)); t.Wait(0.2); };
+			Func<int, string> at = i => (int)(labels[i].x - 9) + " " + (int)(720 - labels[i].y - 10);
+			Action<int> click = i => { t.Send("click " + at(i)); t.Wait(0.2); };
 			click(0);
 			t.Send("key UpArrow");                        // 200 + 1
-			t.Send("hold LeftShift 0.3");
-			click(1);
+			t.Send("hold LeftShift 0.5");
+			t.Send("drag " + at(0) + " " + at(1));        // Shift adds 0 to 1: 0 stays selected once
+			t.Wait(0.3);
 			t.Send("key DownArrow");                      // 201 - 1, 192 - 1
 			t.Send("key L");
 			click(2);

@@ -66,6 +66,7 @@ public class StartTests
 		{
 			Directory.CreateDirectory(t.PathOf("log"));
 			t.Write("log/" + Today + ".csv", "earlier");
+			t.Culture = "de_DE.UTF-8";                    // a decimal comma must not split the columns
 			t.Start(editor: true);
 			t.WaitFor("SaveLogData: Trigger new log file.");
 			t.Wait(2);

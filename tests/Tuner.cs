@@ -43,9 +43,13 @@ public sealed class Tuner : IDisposable
 	public void Write(string name, string text) { File.WriteAllText(PathOf(name), text); }
 	public string Read(string name) { return File.ReadAllText(PathOf(name)); }
 
+	/// <summary>The locale the programs started from now on run in (LC_ALL), where set.</summary>
+	public string Culture;
+
 	Process Spawn(string file, params string[] args)
 	{
 		ProcessStartInfo info = new ProcessStartInfo(file) { WorkingDirectory = Folder, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
+		if (Culture != null) info.Environment["LC_ALL"] = Culture;
 		foreach (string a in args) info.ArgumentList.Add(a);
 		return Process.Start(info);
 	}
