@@ -791,10 +791,11 @@ public static class VelrotroInteropServices
     }
 
     /// <summary>
-    /// The buffer must be at least as long as the marshalled size of t.
+    /// A buffer shorter than the marshalled size of t is zero-padded to it first.
     /// </summary>
     public static object BytesToStruct(byte[] bytes, Type t)
     {
+        if (bytes.Length < Marshal.SizeOf(t)) Array.Resize(ref bytes, Marshal.SizeOf(t));
         GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
         object MyStruct = Marshal.PtrToStructure(handle.AddrOfPinnedObject(), t);  // convert object
         handle.Free();
