@@ -417,11 +417,11 @@ public class VelroTroECUInterface_001
 
                     // The RAM write is applied locally only once the unit acknowledges it. The
                     // range comes from the packet that was sent, not from the reply.
-                    Array.Copy(serialTxPacket, writeToRamHeaderBytes, (int)writeToRamHeaderBytes.Length);
+                    Array.Copy(serialTxPacket, writeToRamHeaderBytes, writeToRamHeaderBytes.Length);
 
                     writeToRamHeader = (USARTWriteToRamHeader_001)VelroTroInteropServices.BytesToStruct(writeToRamHeaderBytes, typeof(USARTWriteToRamHeader_001));
 
-                    Array.Copy(serialTxPacket, Marshal.SizeOf(writeToRamHeader), eeprom, (int)writeToRamHeader.startByte, (int)writeToRamHeader.count);
+                    Array.Copy(serialTxPacket, Marshal.SizeOf(writeToRamHeader), eeprom, writeToRamHeader.startByte, writeToRamHeader.count);
                     // This call compares against the updated eeprom and sends the next changed
                     // range. It repeats until nothing differs, which lets changes larger than one
                     // packet go out in pieces.
@@ -432,7 +432,7 @@ public class VelroTroECUInterface_001
                 {
                     byte[] liveDataPacketBytes = new byte[Marshal.SizeOf(liveDataPacket)];
 
-                    Array.Copy(serialRxBuffer, liveDataPacketBytes, (int)liveDataPacketBytes.Length);
+                    Array.Copy(serialRxBuffer, liveDataPacketBytes, liveDataPacketBytes.Length);
 
                     liveDataPacket = (USARTLiveDataPacket_001)VelroTroInteropServices.BytesToStruct(liveDataPacketBytes, typeof(USARTLiveDataPacket_001));
 
@@ -452,7 +452,7 @@ public class VelroTroECUInterface_001
                 {
                     byte[] ecuDataPacketBytes = new byte[Marshal.SizeOf(ecuDataPacket)];
 
-                    Array.Copy(serialRxBuffer, ecuDataPacketBytes, (int)ecuDataPacketBytes.Length);
+                    Array.Copy(serialRxBuffer, ecuDataPacketBytes, ecuDataPacketBytes.Length);
 
                     ecuDataPacket = (USARTECUDataPacket_001)VelroTroInteropServices.BytesToStruct(ecuDataPacketBytes, typeof(USARTECUDataPacket_001));
 
@@ -702,7 +702,7 @@ public class VelroTroECUInterface_001
             Debug.Log("EEPROM Changed. Updating.");
             GridFlags.syncedWithECU = false;
 
-            int transferCount = (int)endChangeByte - (int)startChangeByte + 1;
+            int transferCount = endChangeByte - startChangeByte + 1;
 
             // The range is capped to what fits in one 1024-byte packet. The rest goes out after
             // the acknowledgement. For example, 1500 changed bytes become 1024 minus the header

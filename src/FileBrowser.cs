@@ -84,7 +84,7 @@ public class FileBrowser : DragMenu {
 		if (files != null)
         {
 			scrollPosition = GUILayout.BeginScrollView(scrollPosition, GUILayout.Width(385), GUILayout.Height(250));
-            for (var counter = (int)0; counter < files.Length; ++counter)
+            for (int counter = 0; counter < files.Length; ++counter)
             {
                 GUILayout.BeginHorizontal();
                 if (GUILayout.Button(files[counter]))
@@ -149,7 +149,7 @@ public class FileBrowser : DragMenu {
 		}
 
 
-        for (var counter = (int)0; counter < files.Count; ++counter)
+        for (int counter = 0; counter < files.Count; ++counter)
         {
 			files[counter] = System.IO.Path.GetFileName(files[counter]);
 			// GetFileName already strips the folder, so this split only removes any '/' left in

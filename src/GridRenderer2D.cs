@@ -513,7 +513,7 @@ public class GridRenderer2D : GridRenderer
 				
 			vert[i] = new Vector3(x, y, 0);
 				
-			selectionPoints[i] = (UnityEngine.GameObject)Instantiate(spherePrefab);
+			selectionPoints[i] = (GameObject)Instantiate(spherePrefab);
 			selectionPoints[i].transform.position = vert[i];
             selectionPoints[i].transform.localScale -= new Vector3(0.2f, 0.2f, 0.2f);
 
@@ -610,7 +610,7 @@ public class GridRenderer2D : GridRenderer
             Drag drag2 = (Drag)selectionPoints[i].GetComponent("Drag");
 
             GameObject xText = xTextArray[i];
-            TextMesh bText2 = (TextMesh)xText.GetComponent<TextMesh>();
+            TextMesh bText2 = xText.GetComponent<TextMesh>();
 			
 			drag2.setTextMesh(bText2, "x");
 		}
@@ -707,7 +707,7 @@ public class GridRenderer2D : GridRenderer
 
             for (int i = 0; i < vx; i++)
             {
-                gridHandlesX[i] = (UnityEngine.GameObject)Instantiate(spherePrefab);
+                gridHandlesX[i] = (GameObject)Instantiate(spherePrefab);
                 gridHandlesX[i].transform.position = new Vector3(selectionPoints[i].transform.position.x, -13, 0);
                 gridHandlesX[i].transform.localScale -= new Vector3(0.2f, 0.2f, 0.2f);
 
@@ -840,7 +840,7 @@ public class GridRenderer2D : GridRenderer
 
 		for (int i=pointOne; i<=pointTwo; i++)
 		{
-			selectPointTest = (Drag)selectionPoints[i].GetComponent<Drag>();
+			selectPointTest = selectionPoints[i].GetComponent<Drag>();
 					
 			if(type == "clear")
 			{
@@ -1009,7 +1009,7 @@ public class GridRenderer2D : GridRenderer
     /// </summary>
     private float GetFactor(int a, int b, float val)
     {
-        return (float)(val - a) / (float)(b - a);
+        return (val - a) / (b - a);
     }
 
     private void LerpGridHeight(float xT, int xStep)
@@ -1018,7 +1018,7 @@ public class GridRenderer2D : GridRenderer
         // take mouse hits from the handles.
         if (lerpPoint == null)
         {
-            lerpPoint = (UnityEngine.GameObject)Instantiate(cylinderPrefab);
+            lerpPoint = (GameObject)Instantiate(cylinderPrefab);
             Destroy(lerpPoint.GetComponent<CapsuleCollider>());
             lerpPoint.GetComponent<Renderer>().material.color = Color.red;
             lerpPoint.transform.localScale = new Vector3(0.5f, 15f, 0.5f);

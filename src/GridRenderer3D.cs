@@ -1120,13 +1120,13 @@ public class GridRenderer3D : GridRenderer {
 		
 		float yC = (verts[(vy-1)*vx].y + verts[0].y)*0.5f;
 		
-		xTextTemp = (GameObject.Find("ZLabelText")).GetComponent<TextMesh>() as TextMesh;
+		xTextTemp = (GameObject.Find("ZLabelText")).GetComponent<TextMesh>();
 		xTextTemp.text = mCurrentGrid.zStepLabel;
 		(xTextTemp).transform.position = new Vector3(-limitX-8,yC,0);
 		
 		yC = (verts[(vx-1)].y + verts[0].y)*0.5f;
 		
-		xTextTemp = (GameObject.Find("XLabelText")).GetComponent<TextMesh>() as TextMesh;
+		xTextTemp = (GameObject.Find("XLabelText")).GetComponent<TextMesh>();
 		xTextTemp.text = mCurrentGrid.xStepLabel;
 		(xTextTemp).transform.position = new Vector3(0,yC,-limitY-8);
 		(xTextTemp).transform.LookAt(new Vector3(0,yC-1,-limitY-8));
@@ -1134,14 +1134,14 @@ public class GridRenderer3D : GridRenderer {
 		
 		yC = (verts[(vx-1)].y + verts[vx*vy-1].y)*0.5f;
 		
-		xTextTemp = (GameObject.Find("ZLabelText2")).GetComponent<TextMesh>() as TextMesh;
+		xTextTemp = (GameObject.Find("ZLabelText2")).GetComponent<TextMesh>();
 		xTextTemp.text = mCurrentGrid.zStepLabel;
 		(xTextTemp).transform.position = new Vector3(limitX+8,yC,0);
 		
 		
 		yC = (verts[(vy-1)*vx].y + verts[vx*vy-1].y)*0.5f;
 		
-		xTextTemp = (GameObject.Find("XLabelText2")).GetComponent<TextMesh>() as TextMesh;
+		xTextTemp = (GameObject.Find("XLabelText2")).GetComponent<TextMesh>();
 		xTextTemp.text = mCurrentGrid.xStepLabel;
 		(xTextTemp).transform.position = new Vector3(0,yC,limitY+8);
 		
@@ -1153,26 +1153,26 @@ public class GridRenderer3D : GridRenderer {
 		// labels.
 		for(int i=0; i<selectionPoints.Length; i++)
 		{
-			Drag dragTemp = (Drag)selectionPoints[i].GetComponent("Drag") as Drag;
+			Drag dragTemp = selectionPoints[i].GetComponent("Drag") as Drag;
 			if(dragTemp.x == 0)
 			{
-				xTextTemp = (zTextArray[dragTemp.y].GetComponent<TextMesh>() as TextMesh);
+				xTextTemp = zTextArray[dragTemp.y].GetComponent<TextMesh>();
 				dragTemp.setTextMesh(xTextTemp, "x");
 			}
 			else if(dragTemp.x == vx-1)
 			{
-				xTextTemp = (zTextArray2[dragTemp.y].GetComponent<TextMesh>() as TextMesh);
+				xTextTemp = zTextArray2[dragTemp.y].GetComponent<TextMesh>();
 				dragTemp.setTextMesh(xTextTemp, "x");
 			}
 			
 			if(dragTemp.y == 0)
 			{
-				xTextTemp = (xTextArray[dragTemp.x].GetComponent<TextMesh>() as TextMesh);
+				xTextTemp = xTextArray[dragTemp.x].GetComponent<TextMesh>();
 				dragTemp.setTextMesh(xTextTemp, "z");
 			}
 			else if(dragTemp.y == vy-1)
 			{
-				xTextTemp = (xTextArray2[dragTemp.x].GetComponent<TextMesh>() as TextMesh);
+				xTextTemp = xTextArray2[dragTemp.x].GetComponent<TextMesh>();
 				dragTemp.setTextMesh(xTextTemp, "z");
 			}
 			
@@ -1608,7 +1608,7 @@ public class GridRenderer3D : GridRenderer {
 	void SelectArray(int [] selection, string type) {
 		Drag drag;
 		for(int i=0; i<selection.Length; i++) {
-			drag = selectionPoints[selection[i]].GetComponent<Drag>() as Drag;
+			drag = selectionPoints[selection[i]].GetComponent<Drag>();
 			if(type == "clear") {
 				drag.MouseOutColour();
 			}
@@ -1626,7 +1626,7 @@ public class GridRenderer3D : GridRenderer {
 	/// </summary>
 	int [] SortHoverArea() {
 		
-		Drag tempCheck = selectionPoints[firstPoints[0]].GetComponent<Drag>() as Drag;
+		Drag tempCheck = selectionPoints[firstPoints[0]].GetComponent<Drag>();
 		
 		int left = tempCheck.x;
 		int top = tempCheck.y;
@@ -1750,13 +1750,13 @@ public class GridRenderer3D : GridRenderer {
 				}
 				
 				selectList.RemoveAt(listPointer);
-				drag = selectionPoints[selection[e]].GetComponent<Drag>() as Drag;
+				drag = selectionPoints[selection[e]].GetComponent<Drag>();
 				drag.Deselect();
 			}
 		}
 		else {
 			for(e=0; e<selection.Length; e++) {
-				drag = selectionPoints[selection[e]].GetComponent<Drag>() as Drag;
+				drag = selectionPoints[selection[e]].GetComponent<Drag>();
 				
 				
 				// Moves to the insertion slot; a point already in the list is visually reselected
@@ -1765,14 +1765,14 @@ public class GridRenderer3D : GridRenderer {
 					listPointer++;
 				}
 				if(listPointer < selectList.Count) {
-					drag.Select((bool)lockedVertices[selection[e]]);
+					drag.Select(lockedVertices[selection[e]]);
 					if(selection[e] != selectList[listPointer]) {
 						selectList.Insert(listPointer, selection[e]);
 					}
 				}
 				else {
 					selectList.Add(selection[e]);
-					drag.Select((bool)lockedVertices[selection[e]]);
+					drag.Select(lockedVertices[selection[e]]);
 				}
 			}
 		}
@@ -1828,10 +1828,10 @@ public class GridRenderer3D : GridRenderer {
 		while(selectList.Count > 0) {
 			
 			if(lockedVertices[selectList[0]]) {
-				((Drag)selectionPoints[selectList[0]].GetComponent<Drag>()).Lock(true);
+				selectionPoints[selectList[0]].GetComponent<Drag>().Lock(true);
 			}
 			else {
-				((Drag)selectionPoints[selectList[0]].GetComponent<Drag>()).Deselect();
+				selectionPoints[selectList[0]].GetComponent<Drag>().Deselect();
 			}
 			selectList.RemoveAt(0);
 		}

@@ -46,7 +46,7 @@ public class LogBrowser : DragMenu {
 		GUILayout.BeginArea (mBackgroundRect,"Load Data Log",GUI.skin.window);
 
 		scrollPosition = GUILayout.BeginScrollView(scrollPosition, GUILayout.Width(385), GUILayout.Height(250));
-        for (var counter = (int)0; counter < files.Length; ++counter)
+        for (int counter = 0; counter < files.Length; ++counter)
         {
             GUILayout.BeginHorizontal();
 
@@ -81,7 +81,7 @@ public class LogBrowser : DragMenu {
 		// No "log" folder yet means no logs.
 		if (!Directory.Exists("log")) return files.ToArray();
 		files.AddRange(System.IO.Directory.GetFiles("log","*.csv"));
-        for (var counter = (int)0; counter < files.Count; ++counter)
+        for (int counter = 0; counter < files.Count; ++counter)
         {
 			files[counter] = System.IO.Path.GetFileName(files[counter]);
 			string[] temp = files[counter].Split('/');

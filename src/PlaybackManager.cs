@@ -274,7 +274,7 @@ public class PlaybackManager : MonoBehaviour
 
 				// Scales the value linearly from min..max onto 0..maxHeight, then shifts it down
 				// by 20. If max equals min, the result is not a finite number.
-				float yPos = ((float)(streamData.streamItems[startOffset + s].liveDataValue - streamData.min) / ((float)(streamData.max - streamData.min)) * maxHeight) - 20;
+				float yPos = ((streamData.streamItems[startOffset + s].liveDataValue - streamData.min) / (streamData.max - streamData.min) * maxHeight) - 20;
 
 				lineRenderer.SetPosition(s, new Vector3(xPos, yPos, 0));
 			}
@@ -422,7 +422,7 @@ public class PlaybackManager : MonoBehaviour
 
 			// Uses a fixed 20-unit height centred on 0; Update redraws the graph with the full
 			// layout on the next frame.
-			float yPos = ((float)(liveDataStream.streamItems[s].liveDataValue - liveDataStream.min) / ((float)(liveDataStream.max - liveDataStream.min)) * 20) - 10;
+			float yPos = ((liveDataStream.streamItems[s].liveDataValue - liveDataStream.min) / (liveDataStream.max - liveDataStream.min) * 20) - 10;
 
 			lineRenderer.SetPosition(s, new Vector3(xPos, yPos, 0));
 		}

@@ -7,7 +7,7 @@ public static class VelroTroRawValueConverter_001
     public static float BatteryVoltageRawToHuman(int rawValue)
     {
         // Tenths of a volt, so raw 125 gives 12.5.
-        return (float)System.Math.Round((double)(rawValue / 10f),1);
+        return (float)System.Math.Round(rawValue / 10f, 1);
     }
     public static float TargetAFRRawToHuman(int rawValue)
     {
@@ -33,20 +33,20 @@ public static class VelroTroRawValueConverter_001
     public static float AirFuelRatioRawToHuman(int rawValue)
     {
         // Hundredths, so raw 1470 gives 14.7.
-        return (float)System.Math.Round((double)(rawValue / 100f),2);
+        return (float)System.Math.Round(rawValue / 100f, 2);
     }
     public static float LambdaRawToHuman(int rawValue)
     {
 		// The value is read as an air-fuel ratio in hundredths and then divided by 14.7, so raw
 		// 1470 gives 1.0.
 		float a = rawValue/ 100f ;
-		float l = (float)System.Math.Round( (double) (a / 14.7f), 2);
+		float l = (float)System.Math.Round(a / 14.7f, 2);
         return l;
     }
     public static float ExternalADCRawToHuman(int rawValue)
     {
         // 0.019607844 is 5/255, which maps an 8-bit reading onto 0 to 5 V, so raw 255 gives 5.0.
-        return (float)System.Math.Round((double)(rawValue * 0.019607844f),2);
+        return (float)System.Math.Round(rawValue * 0.019607844f, 2);
     }
     public static float ExternalThermocoupleRawToHuman(int rawValue)
     {
@@ -59,7 +59,7 @@ public static class VelroTroRawValueConverter_001
     public static float InjectorDeadTimeRawToHuman(int rawValue)
     {
         // Raw 100 gives 1.6.
-        return (float)(rawValue * 0.016f);
+        return rawValue * 0.016f;
     }
     public static float FuelCoolantTemperatureCompensationRawToHuman(int rawValue)
     {
@@ -80,7 +80,7 @@ public static class VelroTroRawValueConverter_001
             // With 36 teeth, one raw unit is 360/36/16 = 0.625 degrees. A zero tooth count
             // produces infinity rather than an exception, and the catch handles only failures such
             // as a missing configuration.
-            return (float)System.Math.Round((double)(rawValue * (360f / numberofTeeth / 16f)),2);
+            return (float)System.Math.Round(rawValue * (360f / numberofTeeth / 16f), 2);
         }
         catch (System.Exception)
         {
@@ -90,7 +90,7 @@ public static class VelroTroRawValueConverter_001
 	public static float FuelTimeRawToHuman(int rawValue)
 	{
 		// Raw 250 gives 1.0.
-		return (float)System.Math.Round((double)(rawValue *  0.004f),2);
+		return (float)System.Math.Round(rawValue *  0.004f, 2);
 	}
 	public static float DwellTimeRawToHuman(int rawValue)
 	{
@@ -110,7 +110,7 @@ public static class VelroTroRawValueConverter_001
 	}
 	public static float ADCVoltageRawToHuman(int rawValue)
 	{
-        return (float)System.Math.Round((double)(rawValue * 0.019607844f),2);
+        return (float)System.Math.Round(rawValue * 0.019607844f, 2);
 	}
     /// <summary>
     /// 128 is the zero point: raw 130 gives +2 steps of advance and raw 126 gives -2 steps.

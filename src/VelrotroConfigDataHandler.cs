@@ -42,11 +42,11 @@ public static class VelrotroConfigDataHandler
 
         // Only layout versions 0, 1 and 2 build grids; any other value returns null so callers can
         // tell an unknown layout from an empty one.
-        switch ((System.UInt16)activeConfigData.configDataLayoutVersion)
+        switch (activeConfigData.configDataLayoutVersion)
         {
-            case (ushort)1:
-            case (ushort)0:
-            case (ushort)2:
+            case 1:
+            case 0:
+            case 2:
                 foreach (GridData item in VelrotroGridDataConstructor_001.BuildTuningDataFromConfigData(activeConfigData))
                 {
                     activeDataGridList.Add(item);
@@ -95,11 +95,11 @@ public static class VelrotroConfigDataHandler
 
         // Unlike the serial path, an unknown layout version falls through here and returns the
         // emptied list rather than null.
-        switch ((System.UInt16)activeConfigData.configDataLayoutVersion)
+        switch (activeConfigData.configDataLayoutVersion)
         {
-            case (ushort)0:
-            case (ushort)1:
-            case (ushort)2:
+            case 0:
+            case 1:
+            case 2:
                 foreach (GridData item in VelrotroGridDataConstructor_001.BuildTuningDataFromConfigData(activeConfigData))
                 {
                     activeDataGridList.Add(item);
@@ -132,11 +132,11 @@ public static class VelrotroConfigDataHandler
 
         // An unknown layout version returns the emptied list, not null, so callers must check
         // Count as well as null.
-        switch ((System.UInt16)activeConfigData.configDataLayoutVersion)
+        switch (activeConfigData.configDataLayoutVersion)
         {
-            case (ushort)0:
-            case (ushort)1:
-            case (ushort)2:
+            case 0:
+            case 1:
+            case 2:
                 foreach (GridData item in VelrotroGridDataConstructor_001.BuildTuningDataFromConfigData(activeConfigData))
                 {
                     activeDataGridList.Add(item);
