@@ -227,9 +227,8 @@ public class VelroTroECUInterface_001
 
         if (ecuProcessingCommand == true)
         {
-            DateTime timeNow = DateTime.Now;
             // Ticks are 100 ns each, so 20000000 is 2 seconds.
-            if ((timeNow.Ticks - commandStartTime) > 20000000)
+            if ((DateTime.Now.Ticks - commandStartTime) > 20000000)
             {
                 ecuProcessingCommand = false;
                 // ecuProcessingCommand is cleared first because SendPacket refuses while a command
@@ -282,9 +281,8 @@ public class VelroTroECUInterface_001
 
         packetBytes = packetBytes + bytesReceived;
 
-        DateTime timeNow2 = DateTime.Now;
         // Receiving bytes restarts the 2 s timeout, so a slow but ongoing reply does not time out.
-        commandStartTime = timeNow2.Ticks;
+        commandStartTime = DateTime.Now.Ticks;
 
         // The header is decoded once per reply, as soon as enough bytes have arrived. Its
         // packetSize then decides when the reply is complete.
@@ -305,9 +303,7 @@ public class VelroTroECUInterface_001
                 // display; a mismatch is never rejected here.
                 byte[] packetData = new byte[commandHeader.packetHeader.packetSize - (Marshal.SizeOf(commandHeader.packetHeader.crcHeader))];
                 Array.Copy(serialRxBuffer, Marshal.SizeOf(commandHeader.packetHeader.crcHeader), packetData, 0, packetData.Length);
-                ushort packetCRC = VelroTroInteropServices.CalculateLRC(packetData);
-
-                rxLRC = packetCRC;
+                rxLRC = VelroTroInteropServices.CalculateLRC(packetData);
                 rxLRCReceived = commandHeader.packetHeader.crcHeader.crc16;
 
                 ecuProcessingCommand = false;
@@ -492,8 +488,7 @@ public class VelroTroECUInterface_001
         {
             // Any exception is swallowed here, including one caused by a null port.
             serialPort.Close();
-            DateTime timeNow2 = DateTime.Now;
-            serialCloseTime = timeNow2.Ticks;
+            serialCloseTime = DateTime.Now.Ticks;
         }
         catch
         {
@@ -549,8 +544,7 @@ public class VelroTroECUInterface_001
                 {
                     serialPort.Write(serialTxPacket, 0, serialTxPacket.Length);
                     ecuProcessingCommand = true;
-                    DateTime timeNow = DateTime.Now;
-                    commandStartTime = timeNow.Ticks;
+                    commandStartTime = DateTime.Now.Ticks;
                     // The receive state is reset only after a successful write, so the next bytes
                     // are parsed as a new reply.
                     commandHeaderReceived = false;

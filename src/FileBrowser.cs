@@ -235,12 +235,10 @@ public class FileBrowser : DragMenu {
 				tempFile = folder + nameonly + "(" + counter + ").augml";
 				counter += 1;
 			}
-			
-			string filepath = tempFile;
 
             try{
 				Debug.Log("writing file");
-				if(!VelrotroConfigDataHandler.SaveActiveConfigDataXML(filepath))
+				if(!VelrotroConfigDataHandler.SaveActiveConfigDataXML(tempFile))
 					throw new IOException("Save XML failed");
 				
             }
@@ -260,11 +258,9 @@ public class FileBrowser : DragMenu {
 				counter += 1;
 			}
 			
-			string filepath = tempFile;
-			
 			try{
 				Debug.Log("writing file");
-				VelrotroConfigDataHandler.SaveActiveConfigData(filepath);
+				VelrotroConfigDataHandler.SaveActiveConfigData(tempFile);
 
 			}
 			catch{

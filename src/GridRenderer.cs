@@ -108,9 +108,7 @@ public class GridRenderer : MonoBehaviour
 		}
 		else
 		{
-			float start = 0.7f;
-			pos = start * (selectionPoints[i].transform.position.y - selectionPoints[loVert].transform.position.y) / (selectionPoints[hiVert].transform.position.y - selectionPoints[loVert].transform.position.y);
-			start = pos;
+			float start = 0.7f * (selectionPoints[i].transform.position.y - selectionPoints[loVert].transform.position.y) / (selectionPoints[hiVert].transform.position.y - selectionPoints[loVert].transform.position.y);
 			float scale = 0.3f;
 			pos = start + scale * ((selectionPoints[i].transform.position.y + 10f) / 20f);
 		}

@@ -562,17 +562,13 @@ public class GridRenderer2D : GridRenderer
 			SetLineByVertex(i);
 		}
 
-        string valueAsText;
-			
         for (int i=0; i<vx; i++)
         {
             xTextArray[i] = new GameObject();
             bText = (TextMesh)xTextArray[i].AddComponent(typeof(TextMesh));
 
             // The raw x step is used as an index into the converted array.
-            valueAsText = xStepConvertedArray[xStepArray[i]].ToString();
-
-            bText.text = valueAsText;
+            bText.text = xStepConvertedArray[xStepArray[i]].ToString();
             bText.transform.position = new Vector3(vert[i].x, -11f, 0.0f);
             bText.transform.LookAt(new Vector3(vert[i].x, -11f, 1.0f));
             bText.GetComponent<Renderer>().materials = templateText.GetComponent<Renderer>().materials;
@@ -609,10 +605,7 @@ public class GridRenderer2D : GridRenderer
 		{
             Drag drag2 = (Drag)selectionPoints[i].GetComponent("Drag");
 
-            GameObject xText = xTextArray[i];
-            TextMesh bText2 = xText.GetComponent<TextMesh>();
-			
-			drag2.setTextMesh(bText2, "x");
+			drag2.setTextMesh(xTextArray[i].GetComponent<TextMesh>(), "x");
 		}
 		
 		lastOver = -1;

@@ -51,9 +51,7 @@ public class GridRenderer3D : GridRenderer {
 		gameObject.AddComponent <MeshRenderer>();
 		mCollider = gameObject.AddComponent (typeof (MeshCollider)) as MeshCollider;
 		
-		Material temp_mat = new Material(Shader.Find("Vertex Color Lit"));
-		
-		GetComponent<Renderer>().material = temp_mat;
+		GetComponent<Renderer>().material = new Material(Shader.Find("Vertex Color Lit"));
 		
 		selectStyle = new GUIStyle();
 		selectStyle.normal.textColor = new Color(0,0,0,1); 
@@ -579,12 +577,10 @@ public class GridRenderer3D : GridRenderer {
 		else {
 			int nearestVert = RayCastNearestPoint();
 			if(oldQuad > -1) {
-				int [] temp = new int[] { oldQuad };
-				SelectArray(temp, "clear");
+				SelectArray(new int[] { oldQuad }, "clear");
 			}
 			if(nearestVert > -1) {
-				int [] temp = new int[] { nearestVert };
-				SelectArray(temp, "over");
+				SelectArray(new int[] { nearestVert }, "over");
 				oldQuad = nearestVert;
 			}
 		}
@@ -1256,8 +1252,7 @@ public class GridRenderer3D : GridRenderer {
 		
 		if(GridFlags.gridManipMode) {
 			if(oldQuad > -1) {
-				int [] temp = new int[] { oldQuad };
-				SelectArray(temp, "clear");
+				SelectArray(new int[] { oldQuad }, "clear");
 			}
 			
 			Vector3[] verts = gridMesh.vertices;

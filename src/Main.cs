@@ -165,8 +165,7 @@ public class Main : MonoBehaviour
                     // Cleared while the packet string is replaced and set after, so Update reads a
                     // whole string.
                     newUDPData = false;
-                    string text = Encoding.UTF8.GetString(data);
-                    lastReceivedUDPPacket = text;
+                    lastReceivedUDPPacket = Encoding.UTF8.GetString(data);
                     newUDPData = true;
                     GridFlags.UDPPackets++;
                 }

@@ -222,10 +222,8 @@ public class Menu : MonoBehaviour {
     {
 		bool shown = false;		
 
-        Vector3 testPos;
-        Vector3 mTest = Input.mousePosition;
         // Mouse y grows upward but GUI rects grow downward, so y is flipped before the hit test.
-        testPos = new Vector3(mTest.x, Screen.height - Input.mousePosition.y, 0); 
+        Vector3 testPos = new Vector3(Input.mousePosition.x, Screen.height - Input.mousePosition.y, 0);
 
 		for(int CButton = 0; CButton < buttons.Length; ++ CButton){
 

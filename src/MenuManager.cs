@@ -252,10 +252,9 @@ public class MenuManager : MonoBehaviour
 
 			case MenuButton.EMenuActionType.MAT_AddDial:
 				CloseAllMenus();
-				Vector3 editPos = Input.mousePosition;
 				// Places the new dial so the cursor sits 140 px right of and 56 px above its
 				// origin.
-				DialManager.CreateDial((int)editPos.x - 140, (int)Input.mousePosition.y - 56, true, -1);
+				DialManager.CreateDial((int)Input.mousePosition.x - 140, (int)Input.mousePosition.y - 56, true, -1);
 				break;
 
 			case MenuButton.EMenuActionType.MAT_RemoveAllDials:

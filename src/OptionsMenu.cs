@@ -73,8 +73,7 @@ public class OptionsMenu : DragMenu {
                     string unitString = (pECUvars[i].variableUnit != string.Empty) ? " (" + pECUvars[i].variableUnit + ")" : "";
 
                     GUILayout.Label(pECUvars[i].name + unitString, GUILayout.Width(120));
-                    string inputText = pInputStats[i];
-                    string value = GUILayout.TextField(inputText, GUILayout.Width(100));
+                    string value = GUILayout.TextField(pInputStats[i], GUILayout.Width(100));
                     if (value != pInputStats[i])
                     {
                         pInputStats[i] = value;

@@ -79,8 +79,7 @@ public class PlaybackManager : MonoBehaviour
 			// A 1x1 texture in the channel's colour is used as a colour swatch beside each channel
 			// button.
 			Texture2D background = new Texture2D(1, 1);
-			Color col = pTempColor[i];
-			background.SetPixel(0, 0, col);
+			background.SetPixel(0, 0, pTempColor[i]);
 			background.Apply();
 			
 			mpStyles3[i] = new GUIStyle();

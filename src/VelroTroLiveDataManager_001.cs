@@ -684,9 +684,8 @@ public static class VelroTroLiveDataManager_001
                         {
 
                         }
-                        int _torque = (int)torque;
                         ds.streamItems.Add(new VelroTroLiveDataStreamItem_001(torque,
-                            _torque,
+                            (int)torque,
                             timeStamp));
                         break;
                     case LiveDataTypes.DynoRollerAccelTorque:
@@ -834,9 +833,7 @@ public static class VelroTroLiveDataManager_001
         {
             return;
         }
-        long thisTicks;
-        DateTime dt = DateTime.Now;
-        thisTicks = dt.Ticks - logStartTicks;
+        long thisTicks = DateTime.Now.Ticks - logStartTicks;
 
         TimeSpan ts = new TimeSpan(thisTicks);
 

@@ -39,9 +39,7 @@ public static class VelroTroRawValueConverter_001
     {
 		// The value is read as an air-fuel ratio in hundredths and then divided by 14.7, so raw
 		// 1470 gives 1.0.
-		float a = rawValue/ 100f ;
-		float l = (float)System.Math.Round(a / 14.7f, 2);
-        return l;
+		return (float)System.Math.Round(rawValue / 100f / 14.7f, 2);
     }
     public static float ExternalADCRawToHuman(int rawValue)
     {
@@ -75,8 +73,7 @@ public static class VelroTroRawValueConverter_001
         {
             // Scaling depends on ECUOptions[0] in the active configuration, so the result changes
             // whenever that configuration changes.
-            float numberofTeeth =0;
-            numberofTeeth = VelrotroConfigDataHandler.activeConfigData.ECUOptions[0];
+            float numberofTeeth = VelrotroConfigDataHandler.activeConfigData.ECUOptions[0];
             // With 36 teeth, one raw unit is 360/36/16 = 0.625 degrees. A zero tooth count
             // produces infinity rather than an exception, and the catch handles only failures such
             // as a missing configuration.
