@@ -178,10 +178,10 @@ public class Dial : DragMenu
     /// <summary>
     /// Sets the unit label.
     /// </summary>
-    /// <param name="unit1"></param>
-	public void SetUnit(string unit1)
+    /// <param name="value"></param>
+	public void SetUnit(string value)
 	{
-		unit = unit1;
+		unit = value;
 	}
 
     /// <summary>

@@ -122,10 +122,7 @@ public class FileBrowser : DragMenu {
 	}
 
 	public void SetIsLoading(bool isLoading){ mIsLoading = isLoading; }
-	/// <summary>
-	/// The parameter selects XML mode, not loading, despite its name.
-	/// </summary>
-	public void SetIsXML(bool isLoading){ mIsXml = isLoading; }
+	public void SetIsXML(bool isXml){ mIsXml = isXml; }
 
 	public string[] SearchDirForFiles()
     {
@@ -218,7 +215,7 @@ public class FileBrowser : DragMenu {
         int counter = 0;
         
 
-		string tempFile = folder + filename;
+		string filePath = folder + filename;
 		string ext = Path.GetExtension(filename);
 		string nameonly = Path.GetFileNameWithoutExtension(filename);
 		if(mIsXml){
@@ -226,19 +223,19 @@ public class FileBrowser : DragMenu {
             // "map.augee" becomes "map.augee.augml".
             if(ext != ".augml")
             {
-                tempFile += ".augml";
+                filePath += ".augml";
             }
             
 			// Existing files are never overwritten: "map.augml" taken gives "map(0).augml", then
 			// "map(1).augml", and so on.
-			while(File.Exists(tempFile)){
-				tempFile = folder + nameonly + "(" + counter + ").augml";
+			while(File.Exists(filePath)){
+				filePath = folder + nameonly + "(" + counter + ").augml";
 				counter += 1;
 			}
 
             try{
 				Debug.Log("writing file");
-				if(!VelrotroConfigDataHandler.SaveActiveConfigDataXML(tempFile))
+				if(!VelrotroConfigDataHandler.SaveActiveConfigDataXML(filePath))
 					throw new IOException("Save XML failed");
 				
             }
@@ -250,17 +247,17 @@ public class FileBrowser : DragMenu {
 		else {		
 			
 			if(ext != ".augee"){
-                tempFile += ".augee";
+                filePath += ".augee";
             }
 			
-			while(File.Exists(tempFile)){
-				tempFile = folder + nameonly + "(" + counter + ").augee";
+			while(File.Exists(filePath)){
+				filePath = folder + nameonly + "(" + counter + ").augee";
 				counter += 1;
 			}
 			
 			try{
 				Debug.Log("writing file");
-				VelrotroConfigDataHandler.SaveActiveConfigData(tempFile);
+				VelrotroConfigDataHandler.SaveActiveConfigData(filePath);
 
 			}
 			catch{

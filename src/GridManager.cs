@@ -30,20 +30,20 @@ public static class GridManager
 		gridDataLoaded = false;
 		mGridList = new List<GridData>();
 
-        TextMesh mengenLabel = GameObject.Find("Graph Text").GetComponent<TextMesh>();
-        mengenLabel.text = string.Empty;
+        TextMesh label = GameObject.Find("Graph Text").GetComponent<TextMesh>();
+        label.text = string.Empty;
 
-		mengenLabel = GameObject.Find("ZLabelText").GetComponent<TextMesh>();
-		mengenLabel.text = string.Empty;
+		label = GameObject.Find("ZLabelText").GetComponent<TextMesh>();
+		label.text = string.Empty;
 
-		mengenLabel = GameObject.Find("XLabelText").GetComponent<TextMesh>();
-		mengenLabel.text = string.Empty;
+		label = GameObject.Find("XLabelText").GetComponent<TextMesh>();
+		label.text = string.Empty;
 
-		mengenLabel = GameObject.Find("ZLabelText2").GetComponent<TextMesh>();
-		mengenLabel.text = string.Empty;
+		label = GameObject.Find("ZLabelText2").GetComponent<TextMesh>();
+		label.text = string.Empty;
 
-		mengenLabel = GameObject.Find("XLabelText2").GetComponent<TextMesh>();
-		mengenLabel.text = string.Empty;
+		label = GameObject.Find("XLabelText2").GetComponent<TextMesh>();
+		label.text = string.Empty;
 
         mRenderer2D = GameObject.Find("Grid").AddComponent<GridRenderer2D>();
 		mRenderer3D = GameObject.Find("Grid").AddComponent<GridRenderer3D>();

@@ -448,21 +448,21 @@ public class GridRenderer2D : GridRenderer
 		xTextArray = new GameObject[vx];
 		selectionPoints	= new GameObject[vx];
 
-		TextMesh bText;
+		TextMesh label;
 			
 		float minGap = MinGapConst;
 
-		// z1 is world units per raw x unit. The loop finds the smallest gap between neighbouring
-		// steps in world units.
-		float z1 = gridWidth / Mathf.Abs(rightValue - leftValue);
+		// unitsPerRawX is world units per raw x unit. The loop finds the smallest gap between
+		// neighbouring steps in world units.
+		float unitsPerRawX = gridWidth / Mathf.Abs(rightValue - leftValue);
 			
 		for (int i=1; i<vx; i++)
 		{
-			float z = Mathf.Abs(xStepArray[i] - xStepArray[i-1]) * z1;
+			float gap = Mathf.Abs(xStepArray[i] - xStepArray[i-1]) * unitsPerRawX;
 				
-			if (z < minGap)
+			if (gap < minGap)
 			{
-				minGap = z;
+				minGap = gap;
 			}
 		}
 
@@ -474,7 +474,7 @@ public class GridRenderer2D : GridRenderer
 				
 			gridWidth = (WidthConst) * factor;
 
-            z1 = gridWidth / Mathf.Abs(rightValue - leftValue);
+            unitsPerRawX = gridWidth / Mathf.Abs(rightValue - leftValue);
 		}
 
         float l = -gridWidth / 2.0f;
@@ -484,13 +484,13 @@ public class GridRenderer2D : GridRenderer
 
         // The far left and far right limits extend the axis to the grid's full allowed x range, so
         // the end handles can be dragged beyond the current first and last steps.
-        float newWidth = (mCurrentGrid.maxXStepRaw - mCurrentGrid.minXStepRaw) / (float)Mathf.Abs(rightValue - leftValue);
+        float rangeRatio = (mCurrentGrid.maxXStepRaw - mCurrentGrid.minXStepRaw) / (float)Mathf.Abs(rightValue - leftValue);
 
-        maxWidth = gridWidth * newWidth;
+        maxWidth = gridWidth * rangeRatio;
 
-        float factor2 = (leftValue >= rightValue) ? (leftValue - mCurrentGrid.maxXStepRaw) : (mCurrentGrid.minXStepRaw - leftValue);
+        float farLeftSteps = (leftValue >= rightValue) ? (leftValue - mCurrentGrid.maxXStepRaw) : (mCurrentGrid.minXStepRaw - leftValue);
 
-        mGridFarLeft = mGridAxisLeft + factor2 * z1;
+        mGridFarLeft = mGridAxisLeft + farLeftSteps * unitsPerRawX;
 			
 		mGridFarRight = mGridFarLeft + maxWidth;
 
@@ -565,47 +565,47 @@ public class GridRenderer2D : GridRenderer
         for (int i=0; i<vx; i++)
         {
             xTextArray[i] = new GameObject();
-            bText = (TextMesh)xTextArray[i].AddComponent(typeof(TextMesh));
+            label = (TextMesh)xTextArray[i].AddComponent(typeof(TextMesh));
 
             // The raw x step is used as an index into the converted array.
-            bText.text = xStepConvertedArray[xStepArray[i]].ToString();
-            bText.transform.position = new Vector3(vert[i].x, -11f, 0.0f);
-            bText.transform.LookAt(new Vector3(vert[i].x, -11f, 1.0f));
-            bText.GetComponent<Renderer>().materials = templateText.GetComponent<Renderer>().materials;
+            label.text = xStepConvertedArray[xStepArray[i]].ToString();
+            label.transform.position = new Vector3(vert[i].x, -11f, 0.0f);
+            label.transform.LookAt(new Vector3(vert[i].x, -11f, 1.0f));
+            label.GetComponent<Renderer>().materials = templateText.GetComponent<Renderer>().materials;
 
-            bText.font = templateText.font;
-            bText.characterSize = 0.7f;
-            bText.fontSize = 20;
-            bText.anchor = TextAnchor.UpperCenter;
+            label.font = templateText.font;
+            label.characterSize = 0.7f;
+            label.fontSize = 20;
+            label.anchor = TextAnchor.UpperCenter;
         }
 			
 		oldMouse = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 		
-		bText = (TextMesh)GameObject.Find("Graph Text").GetComponent(typeof(TextMesh));
-		bText.text = mCurrentGrid.gridName;
-		bText.transform.position = new Vector3(0.0f, -26.0f, 0.0f);
-		bText.transform.LookAt(new Vector3(0, -26.0f, 1f));
+		label = (TextMesh)GameObject.Find("Graph Text").GetComponent(typeof(TextMesh));
+		label.text = mCurrentGrid.gridName;
+		label.transform.position = new Vector3(0.0f, -26.0f, 0.0f);
+		label.transform.LookAt(new Vector3(0, -26.0f, 1f));
 
-        bText = (TextMesh)GameObject.Find("XLabelText").GetComponent(typeof(TextMesh));
-        bText.text = mCurrentGrid.xStepLabel;
-        bText.transform.position = new Vector3(0.0f, -20.0f, 0.0f);
-        bText.transform.LookAt(new Vector3(0, -20.0f, 1f));
+        label = (TextMesh)GameObject.Find("XLabelText").GetComponent(typeof(TextMesh));
+        label.text = mCurrentGrid.xStepLabel;
+        label.transform.position = new Vector3(0.0f, -20.0f, 0.0f);
+        label.transform.LookAt(new Vector3(0, -20.0f, 1f));
 
-        bText = (TextMesh)GameObject.Find("XLabelText2").GetComponent(typeof(TextMesh));
-        bText.text = "";
+        label = (TextMesh)GameObject.Find("XLabelText2").GetComponent(typeof(TextMesh));
+        label.text = "";
 
-        bText = (TextMesh)GameObject.Find("ZLabelText").GetComponent(typeof(TextMesh));
-        bText.text = "";
+        label = (TextMesh)GameObject.Find("ZLabelText").GetComponent(typeof(TextMesh));
+        label.text = "";
 
-        bText = (TextMesh)GameObject.Find("ZLabelText2").GetComponent(typeof(TextMesh));
-        bText.text = "";
+        label = (TextMesh)GameObject.Find("ZLabelText2").GetComponent(typeof(TextMesh));
+        label.text = "";
 
         // Links each handle to its x label so dragging can update the text.
         for (int i = 0; i < selectionPoints.Length; i++)
 		{
-            Drag drag2 = (Drag)selectionPoints[i].GetComponent("Drag");
+            Drag drag = (Drag)selectionPoints[i].GetComponent("Drag");
 
-			drag2.setTextMesh(xTextArray[i].GetComponent<TextMesh>(), "x");
+			drag.setTextMesh(xTextArray[i].GetComponent<TextMesh>(), "x");
 		}
 		
 		lastOver = -1;
@@ -829,23 +829,23 @@ public class GridRenderer2D : GridRenderer
 			pointTwo = t;
 		}
 		
-		Drag selectPointTest;
+		Drag drag;
 
 		for (int i=pointOne; i<=pointTwo; i++)
 		{
-			selectPointTest = selectionPoints[i].GetComponent<Drag>();
+			drag = selectionPoints[i].GetComponent<Drag>();
 					
 			if(type == "clear")
 			{
-				selectPointTest.MouseOutColour();
+				drag.MouseOutColour();
 			}
 			else if(type == "over")
 			{
-				selectPointTest.MouseOverColour();
+				drag.MouseOverColour();
 			}
 			else
 			{
-				selectPointTest.Select(false);
+				drag.Select(false);
 				SelectPoint(i);
 			}
 		}
@@ -876,22 +876,22 @@ public class GridRenderer2D : GridRenderer
 	
 	private void DeselectPoint(int id)
 	{
-		bool test = false;
+		bool found = false;
 		
 		// deselection
-		for (int i=0; i<selectList.Count && !test; i++)
+		for (int i=0; i<selectList.Count && !found; i++)
 		{
 			if (selectList[i] == id)
 			{
-				test = true;
+				found = true;
 				
 				selectList.RemoveAt(i);
 			}
 		}
 		
 		// unhighlight
-        Drag dragTest = (Drag)selectionPoints[id].GetComponent("Drag");
-        dragTest.Deselect();
+        Drag drag = (Drag)selectionPoints[id].GetComponent("Drag");
+        drag.Deselect();
             
         CalculateMinMax();
     }
@@ -901,16 +901,16 @@ public class GridRenderer2D : GridRenderer
 	/// </summary>
 	private void SelectPoint(int id)
 	{
-		bool test = false;
+		bool found = false;
 		int i=0;
 		if (selectList.Contains(id)) return;
 		
 		// find spot and insert
-		while (i<selectList.Count && test == false)
+		while (i<selectList.Count && found == false)
 		{
             if (id < selectList[i])
 			{
-                test = true;
+                found = true;
 			}
 			else
 			{
@@ -921,8 +921,8 @@ public class GridRenderer2D : GridRenderer
 		selectList.Insert(i, id);
 				
 		// highlight
-		Drag dragTest = (Drag)selectionPoints[id].GetComponent("Drag");
-        dragTest.Select(false);
+		Drag drag = (Drag)selectionPoints[id].GetComponent("Drag");
+        drag.Select(false);
 			
         CalculateMinMax();
     }
@@ -934,16 +934,16 @@ public class GridRenderer2D : GridRenderer
 		
 		while (selectList.Count > 0)
 		{
-            Drag dragTest = (Drag)selectionPoints[selectList[0]].GetComponent("Drag");
+            Drag drag = (Drag)selectionPoints[selectList[0]].GetComponent("Drag");
 
             // Locked points go back to their locked look rather than the plain deselected one.
             if (lockedVertices[selectList[0]])
             {
-                dragTest.Lock(true);
+                drag.Lock(true);
             }
             else
             {
-				dragTest.Deselect();
+				drag.Deselect();
             }
 
             selectList.RemoveAt(0);

@@ -275,11 +275,11 @@ public class GridRenderer3D : GridRenderer {
 			if(selectList.Count == 1)
 			{
 				try{
-					float LFTFV = VelroTroLiveDataManager_001.GetLatestDataItemFromStream(VelroTroLiveDataManager_001.GetDataStreamFromLiveDataType(LiveDataTypes.ClosedLoopFuelCorrection)).liveDataValue;
+					float fuelCorrection = VelroTroLiveDataManager_001.GetLatestDataItemFromStream(VelroTroLiveDataManager_001.GetDataStreamFromLiveDataType(LiveDataTypes.ClosedLoopFuelCorrection)).liveDataValue;
 					
-					if(LFTFV != 100)
+					if(fuelCorrection != 100)
 					{
-						float deviation = LFTFV - 100;
+						float deviation = fuelCorrection - 100;
 							float mod = (deviation/5) * Time.deltaTime;
 							applyEdit = 3;
 							applyVal = (100 + mod) / 100;
@@ -310,25 +310,25 @@ public class GridRenderer3D : GridRenderer {
 					// Locked cells are skipped by every edit.
 					if(!lockedVertices[selectList[i]])
 					{
-						int YInt = 0;
+						int rawStep = 0;
 						
-						float YChange;
+						float rawChange;
 
                         if ((!Input.GetKeyDown(KeyCode.Q)) && (!Input.GetKeyDown(KeyCode.A)) && (applyEdit <= 0))
 						{
-							YChange = 0;
+							rawChange = 0;
 						
 							if(yChange > 0)
 							{
 								// The per-second step is 3% of the cell's height above the
 								// minimum, so a cell at the minimum gets a step of zero here and
 								// the ±1 floor below takes over.
-								YChange = (heightValues[selectList[i]]-mCurrentGrid.minDataPointValueRaw)/100*3;
+								rawChange = (heightValues[selectList[i]]-mCurrentGrid.minDataPointValueRaw)/100*3;
                             }
 							
 							if(yChange < 0)
 							{
-                                YChange = (heightValues[selectList[i]] - mCurrentGrid.minDataPointValueRaw) / 100 * -3;
+                                rawChange = (heightValues[selectList[i]] - mCurrentGrid.minDataPointValueRaw) / 100 * -3;
 							}
 
                             if (Input.GetKey(KeyCode.LeftShift))
@@ -336,35 +336,35 @@ public class GridRenderer3D : GridRenderer {
                                 if (yChange > 0)
                                 {
                                     // Shift moves at 40% of the full raw range per second.
-                                    YChange = (mCurrentGrid.maxDataPointValueRaw - mCurrentGrid.minDataPointValueRaw) * 0.4f;
+                                    rawChange = (mCurrentGrid.maxDataPointValueRaw - mCurrentGrid.minDataPointValueRaw) * 0.4f;
                                 }
                                 else
                                 {
-                                    YChange = (mCurrentGrid.maxDataPointValueRaw - mCurrentGrid.minDataPointValueRaw) * -0.4f;
+                                    rawChange = (mCurrentGrid.maxDataPointValueRaw - mCurrentGrid.minDataPointValueRaw) * -0.4f;
                                 }
                             }
 
-                            YChange *= Time.deltaTime;
-							YInt = (int)YChange;
+                            rawChange *= Time.deltaTime;
+							rawStep = (int)rawChange;
 							
 							if(yChange < 0) {
 								// The step is forced to at least one raw unit in the chosen
 								// direction, so small steps never truncate to zero.
-								if(downOne || YInt > -1) {
-									YInt = -1;
+								if(downOne || rawStep > -1) {
+									rawStep = -1;
 								}
 							}
 							
 							if(yChange > 0) {
-								if(downOne || YInt < 1) {
-									YInt = 1;
+								if(downOne || rawStep < 1) {
+									rawStep = 1;
 								}
 							}
 							
 							// After the first frame, changes apply only once the key has been held
 							// for more than 0.3 s, which gives a pause before auto-repeat starts.
 							if(downOne || downCounter>0.3f)
-								heightValues[selectList[i]] += YInt;
+								heightValues[selectList[i]] += rawStep;
 						}
 						else if(applyEdit > 0)
 						{
@@ -442,22 +442,22 @@ public class GridRenderer3D : GridRenderer {
 								// Q raises by 5% of the value and A lowers by 5%, with at least
 								// one unit either way. Integer division means values under 100
 								// always move by exactly one.
-								YInt = heightValues[selectList[i]]/100 * 5;
+								rawStep = heightValues[selectList[i]]/100 * 5;
 								
-								if(YInt < 1) {
-									YInt = 1;
+								if(rawStep < 1) {
+									rawStep = 1;
 								}
 							}
 							else
 							{
-								YInt = heightValues[selectList[i]]/100 * -5;
+								rawStep = heightValues[selectList[i]]/100 * -5;
 								
-								if(YInt > -1) {
-									YInt = -1;
+								if(rawStep > -1) {
+									rawStep = -1;
 								}
 							}
 							
-							heightValues[selectList[i]] += YInt;
+							heightValues[selectList[i]] += rawStep;
 						}
 
                         // Every edit is clamped to the grid's raw minimum and maximum. Labels in
@@ -684,7 +684,7 @@ public class GridRenderer3D : GridRenderer {
 			
 			if(GridFlags.labelAllPoints) {		// print a numeric data label for every point on the grid
 				
-				string gTmp;
+				string labelText;
 				
 				Vector2 size;
 				
@@ -705,21 +705,21 @@ public class GridRenderer3D : GridRenderer {
 						selectStyle.fontSize = fontSize;
 						
 						
-						gTmp = mCurrentGrid.dataPointHumanReadableArray[heightValues[e]].ToString("0.##") + mCurrentGrid.dataPointsValueLabel;
-						size = selectStyle.CalcSize(new GUIContent(gTmp));
+						labelText = mCurrentGrid.dataPointHumanReadableArray[heightValues[e]].ToString("0.##") + mCurrentGrid.dataPointsValueLabel;
+						size = selectStyle.CalcSize(new GUIContent(labelText));
 						
 						gui.x = point.x + (1 - (point.z / 100)) * 10;
 						gui.y = (Camera.main.pixelHeight - point.y) - 10;
 						gui.width = (size.x + 4.5f);
 						gui.height = (size.y + .5f);
 						
-						GUI.Label(gui, gTmp, selectStyle);
+						GUI.Label(gui, labelText, selectStyle);
 					}
 					
 				}
 			}
 			else {								// ^ or just print numeric data labels for selected points
-				string gTmp;
+				string labelText;
 				Vector2 size;
 				
 				for(e=0; e<selectList.Count; e++) {
@@ -729,15 +729,15 @@ public class GridRenderer3D : GridRenderer {
 
                         selectStyle.fontSize = labelFontSizeBase + (int)((1 - (point.z / 175)) * 10);
 						
-						gTmp = mCurrentGrid.dataPointHumanReadableArray[heightValues[selectList[e]]].ToString("0.##") + mCurrentGrid.dataPointsValueLabel;
-						size = selectStyle.CalcSize(new GUIContent(gTmp));
+						labelText = mCurrentGrid.dataPointHumanReadableArray[heightValues[selectList[e]]].ToString("0.##") + mCurrentGrid.dataPointsValueLabel;
+						size = selectStyle.CalcSize(new GUIContent(labelText));
 						
 						gui.x = point.x + (1 - (point.z / 100)) * 10;
 						gui.y = (Camera.main.pixelHeight - point.y) - 10;
 						gui.width = (size.x + 4.5f);
 						gui.height = (size.y + .5f);
 						
-						GUI.Label(gui, gTmp, selectStyle);
+						GUI.Label(gui, labelText, selectStyle);
 					}
 					
 				}
@@ -791,7 +791,7 @@ public class GridRenderer3D : GridRenderer {
 		
 		Material mat = Resources.Load("mat", typeof(Material)) as Material;
 		
-		Transform gMutations = GameObject.Find("Grid").transform.Find("Data");
+		Transform dataParent = GameObject.Find("Grid").transform.Find("Data");
 
 		
 		gridWidth = WidthConst;
@@ -851,8 +851,8 @@ public class GridRenderer3D : GridRenderer {
 		selectionPoints = new GameObject[vx*vy];
 		
 		
-		TextMesh xTextTemp;
-		TextMesh gTextTemp;
+		TextMesh label;
+		TextMesh label2;
 		
 		// Scales the breakpoint spans to the fixed width and height; the first and last
 		// breakpoints must differ.
@@ -939,7 +939,7 @@ public class GridRenderer3D : GridRenderer {
                 verts[index] = new Vector3(xPos, yVal, yPos);
 				
 				selectionPoints[index] = Instantiate(spherePrefab) as GameObject;
-				selectionPoints[index].transform.parent = gMutations;
+				selectionPoints[index].transform.parent = dataParent;
 				selectionPoints[index].transform.position = verts[index];
 				selectionPoints[index].transform.localScale -= new Vector3(.2f,.2f,.2f);
 				
@@ -996,43 +996,43 @@ public class GridRenderer3D : GridRenderer {
 			//// Axis Labels
 			/////////////
 			xTextArray[i] = new GameObject();
-			xTextArray[i].transform.parent = gMutations;
+			xTextArray[i].transform.parent = dataParent;
 			
-			xTextTemp = xTextArray[i].AddComponent<TextMesh>();
+			label = xTextArray[i].AddComponent<TextMesh>();
 			
 			xTextArray2[i] = new GameObject();
-			xTextArray2[i].transform.parent = gMutations;
+			xTextArray2[i].transform.parent = dataParent;
 			
-			gTextTemp = xTextArray2[i].AddComponent<TextMesh>();
+			label2 = xTextArray2[i].AddComponent<TextMesh>();
 			
 			// The converted-value arrays are indexed by raw step value, so they must cover every
 			// raw step up to the maximum.
 			xStepString = xStepConvertedArray[xStepArray[i]].ToString();
 			
-			xTextTemp.text = xStepString;
-			(xTextTemp).transform.position = new Vector3(verts[i].x,0,-limitX);
-			(xTextTemp).transform.LookAt(new Vector3(verts[i].x,-1,-limitX));
+			label.text = xStepString;
+			(label).transform.position = new Vector3(verts[i].x,0,-limitX);
+			(label).transform.LookAt(new Vector3(verts[i].x,-1,-limitX));
 			
-			(xTextTemp).GetComponent<Renderer>().materials = ((templateText).GetComponent<Renderer>().materials);
+			(label).GetComponent<Renderer>().materials = ((templateText).GetComponent<Renderer>().materials);
 			
-			xTextTemp.font = templateText.font;
-			xTextTemp.characterSize = 0.7f;
-			xTextTemp.fontSize = 20 ;
-			xTextTemp.anchor = TextAnchor.MiddleCenter;
-			
-			
+			label.font = templateText.font;
+			label.characterSize = 0.7f;
+			label.fontSize = 20 ;
+			label.anchor = TextAnchor.MiddleCenter;
 			
 			
-			gTextTemp.text = xStepString;
-			(gTextTemp).transform.position = new Vector3(verts[i].x,0,limitX);
-			(gTextTemp).transform.LookAt(new Vector3(verts[i].x,-1,limitX));
 			
-			(gTextTemp).GetComponent<Renderer>().materials = ((templateText).GetComponent<Renderer>().materials);
 			
-			gTextTemp.font = templateText.font;
-			gTextTemp.characterSize = 0.7f;
-			gTextTemp.fontSize = 20  ;
-			gTextTemp.anchor = TextAnchor.MiddleCenter;
+			label2.text = xStepString;
+			(label2).transform.position = new Vector3(verts[i].x,0,limitX);
+			(label2).transform.LookAt(new Vector3(verts[i].x,-1,limitX));
+			
+			(label2).GetComponent<Renderer>().materials = ((templateText).GetComponent<Renderer>().materials);
+			
+			label2.font = templateText.font;
+			label2.characterSize = 0.7f;
+			label2.fontSize = 20  ;
+			label2.anchor = TextAnchor.MiddleCenter;
 			
 			
 			////// Axis Renderer Lines
@@ -1061,43 +1061,43 @@ public class GridRenderer3D : GridRenderer {
 			//// Axis Labels
 			/////////////
 			zTextArray[j] = new GameObject();
-			zTextArray[j].transform.parent = gMutations;
+			zTextArray[j].transform.parent = dataParent;
 			
-			xTextTemp = zTextArray[j].AddComponent<TextMesh>();
+			label = zTextArray[j].AddComponent<TextMesh>();
 			
 			zTextArray2[j] = new GameObject();
-			zTextArray2[j].transform.parent = gMutations;
+			zTextArray2[j].transform.parent = dataParent;
 			
-			gTextTemp = zTextArray2[j].AddComponent<TextMesh>();
+			label2 = zTextArray2[j].AddComponent<TextMesh>();
 			
 			int rightIndex = ((j+1)*vx)-1;
 			
 			string strTemp = zStepConvertedArray[zStepArray[j]].ToString("0");
 			
-			xTextTemp.text = strTemp;
-			(xTextTemp).transform.position = new Vector3(-limitY,0,verts[rightIndex].z);
-			(xTextTemp).transform.LookAt(new Vector3(-limitY,-1,verts[rightIndex].z));
+			label.text = strTemp;
+			(label).transform.position = new Vector3(-limitY,0,verts[rightIndex].z);
+			(label).transform.LookAt(new Vector3(-limitY,-1,verts[rightIndex].z));
 			
-			(xTextTemp).GetComponent<Renderer>().materials = ((templateText).GetComponent<Renderer>().materials);
+			(label).GetComponent<Renderer>().materials = ((templateText).GetComponent<Renderer>().materials);
 			
-			xTextTemp.font = templateText.font;
-			xTextTemp.characterSize = 0.7f;
-			xTextTemp.fontSize = 20  ;
-			xTextTemp.anchor = TextAnchor.MiddleRight;
-			
-			
+			label.font = templateText.font;
+			label.characterSize = 0.7f;
+			label.fontSize = 20  ;
+			label.anchor = TextAnchor.MiddleRight;
 			
 			
-			gTextTemp.text = strTemp;
-			(gTextTemp).transform.position = new Vector3(limitY,0,verts[rightIndex].z);
-			(gTextTemp).transform.LookAt(new Vector3(limitY,-1,verts[rightIndex].z));
 			
-			(gTextTemp).GetComponent<Renderer>().materials = ((templateText).GetComponent<Renderer>().materials);
 			
-			gTextTemp.font = templateText.font;
-			gTextTemp.characterSize = 0.7f;
-			gTextTemp.fontSize = 20;
-			gTextTemp.anchor = TextAnchor.MiddleLeft;
+			label2.text = strTemp;
+			(label2).transform.position = new Vector3(limitY,0,verts[rightIndex].z);
+			(label2).transform.LookAt(new Vector3(limitY,-1,verts[rightIndex].z));
+			
+			(label2).GetComponent<Renderer>().materials = ((templateText).GetComponent<Renderer>().materials);
+			
+			label2.font = templateText.font;
+			label2.characterSize = 0.7f;
+			label2.fontSize = 20;
+			label2.anchor = TextAnchor.MiddleLeft;
 			
 			////// Axis Renderer Lines
 			zLineRenderers[j] = zTextArray[j].AddComponent<LineRenderer>();
@@ -1116,30 +1116,30 @@ public class GridRenderer3D : GridRenderer {
 		
 		float yC = (verts[(vy-1)*vx].y + verts[0].y)*0.5f;
 		
-		xTextTemp = (GameObject.Find("ZLabelText")).GetComponent<TextMesh>();
-		xTextTemp.text = mCurrentGrid.zStepLabel;
-		(xTextTemp).transform.position = new Vector3(-limitX-8,yC,0);
+		label = (GameObject.Find("ZLabelText")).GetComponent<TextMesh>();
+		label.text = mCurrentGrid.zStepLabel;
+		(label).transform.position = new Vector3(-limitX-8,yC,0);
 		
 		yC = (verts[(vx-1)].y + verts[0].y)*0.5f;
 		
-		xTextTemp = (GameObject.Find("XLabelText")).GetComponent<TextMesh>();
-		xTextTemp.text = mCurrentGrid.xStepLabel;
-		(xTextTemp).transform.position = new Vector3(0,yC,-limitY-8);
-		(xTextTemp).transform.LookAt(new Vector3(0,yC-1,-limitY-8));
+		label = (GameObject.Find("XLabelText")).GetComponent<TextMesh>();
+		label.text = mCurrentGrid.xStepLabel;
+		(label).transform.position = new Vector3(0,yC,-limitY-8);
+		(label).transform.LookAt(new Vector3(0,yC-1,-limitY-8));
 		
 		
 		yC = (verts[(vx-1)].y + verts[vx*vy-1].y)*0.5f;
 		
-		xTextTemp = (GameObject.Find("ZLabelText2")).GetComponent<TextMesh>();
-		xTextTemp.text = mCurrentGrid.zStepLabel;
-		(xTextTemp).transform.position = new Vector3(limitX+8,yC,0);
+		label = (GameObject.Find("ZLabelText2")).GetComponent<TextMesh>();
+		label.text = mCurrentGrid.zStepLabel;
+		(label).transform.position = new Vector3(limitX+8,yC,0);
 		
 		
 		yC = (verts[(vy-1)*vx].y + verts[vx*vy-1].y)*0.5f;
 		
-		xTextTemp = (GameObject.Find("XLabelText2")).GetComponent<TextMesh>();
-		xTextTemp.text = mCurrentGrid.xStepLabel;
-		(xTextTemp).transform.position = new Vector3(0,yC,limitY+8);
+		label = (GameObject.Find("XLabelText2")).GetComponent<TextMesh>();
+		label.text = mCurrentGrid.xStepLabel;
+		(label).transform.position = new Vector3(0,yC,limitY+8);
 		
 		gText = (GameObject.Find("Graph Text")).GetComponent<TextMesh>();
 		(gText).transform.position = new Vector3(0,yC,limitY+14);
@@ -1152,24 +1152,24 @@ public class GridRenderer3D : GridRenderer {
 			Drag dragTemp = selectionPoints[i].GetComponent("Drag") as Drag;
 			if(dragTemp.x == 0)
 			{
-				xTextTemp = zTextArray[dragTemp.y].GetComponent<TextMesh>();
-				dragTemp.setTextMesh(xTextTemp, "x");
+				label = zTextArray[dragTemp.y].GetComponent<TextMesh>();
+				dragTemp.setTextMesh(label, "x");
 			}
 			else if(dragTemp.x == vx-1)
 			{
-				xTextTemp = zTextArray2[dragTemp.y].GetComponent<TextMesh>();
-				dragTemp.setTextMesh(xTextTemp, "x");
+				label = zTextArray2[dragTemp.y].GetComponent<TextMesh>();
+				dragTemp.setTextMesh(label, "x");
 			}
 			
 			if(dragTemp.y == 0)
 			{
-				xTextTemp = xTextArray[dragTemp.x].GetComponent<TextMesh>();
-				dragTemp.setTextMesh(xTextTemp, "z");
+				label = xTextArray[dragTemp.x].GetComponent<TextMesh>();
+				dragTemp.setTextMesh(label, "z");
 			}
 			else if(dragTemp.y == vy-1)
 			{
-				xTextTemp = xTextArray2[dragTemp.x].GetComponent<TextMesh>();
-				dragTemp.setTextMesh(xTextTemp, "z");
+				label = xTextArray2[dragTemp.x].GetComponent<TextMesh>();
+				dragTemp.setTextMesh(label, "z");
 			}
 			
 			dragTemp.UpdateTextMesh(string.Empty);
@@ -1364,31 +1364,31 @@ public class GridRenderer3D : GridRenderer {
 		DragAxisX dragC = gridHandlesX[step].GetComponent("DragAxisX") as DragAxisX;
 		Vector3[] verts = gridMesh.vertices;
 		
-		Vector3 basicToMoveTo = gridHandlesX[step].transform.position;
+		Vector3 clampedPosition = gridHandlesX[step].transform.position;
 		
 		if(step == (vx-1)) {	// possibly a different method for the limits
 			if(dragC.transform.position.x > mGridAxisRight) {
-				basicToMoveTo.x = mGridAxisRight;
+				clampedPosition.x = mGridAxisRight;
 			}
 		}
 		else {
 			if(dragC.transform.position.x > verts[step+1].x - MinGapConst) {
-				basicToMoveTo.x = verts[step+1].x - MinGapConst;
+				clampedPosition.x = verts[step+1].x - MinGapConst;
 			}
 		}
 		
 		if(step == 0) {
 			if(dragC.transform.position.x < mGridAxisLeft) {
-				basicToMoveTo.x = mGridAxisLeft;
+				clampedPosition.x = mGridAxisLeft;
 			}
 		}
 		else {
 			if(dragC.transform.position.x < verts[step-1].x + MinGapConst ) {
-				basicToMoveTo.x = verts[step-1].x + MinGapConst;
+				clampedPosition.x = verts[step-1].x + MinGapConst;
 			}
 		}
 		
-		dragC.transform.position = basicToMoveTo;
+		dragC.transform.position = clampedPosition;
 		
 		TextMesh tM;
 		
@@ -1397,7 +1397,7 @@ public class GridRenderer3D : GridRenderer {
 			tM = (GameObject.Find("ZLabelText")).GetComponent<TextMesh>();
 			
 			Vector3 textPos = tM.transform.position;
-			textPos.x = basicToMoveTo.x - 8;
+			textPos.x = clampedPosition.x - 8;
 			(tM).transform.position = textPos;
 			
 			float xC = (verts[vx-1].x + verts[0].x)*0.5f;
@@ -1422,7 +1422,7 @@ public class GridRenderer3D : GridRenderer {
 			tM = (GameObject.Find("ZLabelText2")).GetComponent<TextMesh>();
 			
 			Vector3 textPos = tM.transform.position;
-			textPos.x = basicToMoveTo.x + 8;
+			textPos.x = clampedPosition.x + 8;
 			(tM).transform.position = textPos;
 			
 			float xC = (verts[vx-1].x + verts[0].x)*0.5f;
@@ -1487,31 +1487,31 @@ public class GridRenderer3D : GridRenderer {
 		DragAxisZ dragC = gridHandlesZ[step].GetComponent("DragAxisZ") as DragAxisZ;
 		Vector3[] verts = gridMesh.vertices;
 		
-		Vector3 basictomoveto = gridHandlesZ[step].transform.position;
+		Vector3 clampedPosition = gridHandlesZ[step].transform.position;
 		
 		if(step == (vy-1)) {	// possibly a different method for the limits
 			if(dragC.transform.position.z > mGridAxisTop) {
-				basictomoveto.z = mGridAxisTop;
+				clampedPosition.z = mGridAxisTop;
 			}
 		}
 		else {
 			if(dragC.transform.position.z > verts[(step+1)*vx].z - MinGapConst) {
-				basictomoveto.z = verts[(step+1)*vx].z - MinGapConst;
+				clampedPosition.z = verts[(step+1)*vx].z - MinGapConst;
 			}
 		}
 		
 		if(step == 0) {
 			if(dragC.transform.position.z < mGridAxisBottom) {
-				basictomoveto.z = mGridAxisBottom;
+				clampedPosition.z = mGridAxisBottom;
 			}
 		}
 		else {
 			if(dragC.transform.position.z < verts[(step-1)*vx].z + MinGapConst) {
-				basictomoveto.z = verts[(step-1)*vx].z + MinGapConst;
+				clampedPosition.z = verts[(step-1)*vx].z + MinGapConst;
 			}
 		}
 		
-		dragC.transform.position = basictomoveto;
+		dragC.transform.position = clampedPosition;
 		
 		TextMesh tM;
 		
@@ -1837,7 +1837,7 @@ public class GridRenderer3D : GridRenderer {
 	/// index at or above the value, clamped to 1..Length-1, and the returned fractions are 0..1
 	/// within that cell. Values below the first breakpoint are pulled up to it, values past the
 	/// last are pulled down to the last. Example: x steps {0,100,200}, x=150 gives r=2 and
-	/// Xraw=0.5.
+	/// xFraction=0.5.
 	/// </summary>
 	bool LerpValues(float x, float z) { // x and z raw values for reference 
 		
@@ -1875,12 +1875,12 @@ public class GridRenderer3D : GridRenderer {
 		
 		// Assumes strictly increasing breakpoints; two equal neighbours make this divide by zero
 		// and give a non-finite fraction.
-		float Xraw = (x-xStepArray[r-1])/(float)(xStepArray[r]-xStepArray[r-1]);
-		float Zraw = (z-zStepArray[t-1])/(float)(zStepArray[t]-zStepArray[t-1]);
+		float xFraction = (x-xStepArray[r-1])/(float)(xStepArray[r]-xStepArray[r-1]);
+		float zFraction = (z-zStepArray[t-1])/(float)(zStepArray[t]-zStepArray[t-1]);
 		
 		
 		
-		LerpGridHeight(Xraw, Zraw, r, t);
+		LerpGridHeight(xFraction, zFraction, r, t);
 		
 		return true;
 	}

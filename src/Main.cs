@@ -60,7 +60,7 @@ public class Main : MonoBehaviour
         runLogThread = false;
         runUDP = false;
         if (receiveThread != null) receiveThread.Interrupt();
-        if (t != null) t.Interrupt();
+        if (logThread != null) logThread.Interrupt();
         if (client != null)
         {
             client.Close();
@@ -69,7 +69,7 @@ public class Main : MonoBehaviour
         Debug.Log("UDP State: " + UDPRunning);
 
         if (receiveThread != null) receiveThread.Abort();
-        if (t != null) t.Abort();
+        if (logThread != null) logThread.Abort();
 
     }
 
@@ -111,7 +111,7 @@ public class Main : MonoBehaviour
         if (!Directory.Exists(eepromDir)) Directory.CreateDirectory(eepromDir);
     }
 
-    private System.Threading.Thread t;
+    private System.Threading.Thread logThread;
     private bool runLogThread = true;
 
 
@@ -187,9 +187,9 @@ public class Main : MonoBehaviour
 
     void Start()
     {
-        t = new System.Threading.Thread(SaveLogData);
-        t.IsBackground = true;
-        t.Start();
+        logThread = new System.Threading.Thread(SaveLogData);
+        logThread.IsBackground = true;
+        logThread.Start();
 
         // Polls serial every 10 ms; at 30 fps InvokeRepeating runs several calls per frame.
         InvokeRepeating("callSerial", 0.0f, 0.01f);

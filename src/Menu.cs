@@ -134,7 +134,7 @@ public class Menu : MonoBehaviour {
 
         List<MenuButton.EMenuActionType> actionList = new List<MenuButton.EMenuActionType>();
 
-        string[] COMnames = null;
+        string[] buttonNames = null;
 
         mType = eType;
 		EMenuStyle style = EMenuStyle.MS_Dropdown;
@@ -179,13 +179,13 @@ public class Menu : MonoBehaviour {
 				break;
 			case EMenuType.MT_GridSelection:
                 int numGrids = GridManager.mGridList.Count;
-                COMnames = new string[numGrids];
+                buttonNames = new string[numGrids];
                 for(int CGrid = 0; CGrid < numGrids; ++CGrid)
                 {
 					actionList.Add(MenuButton.EMenuActionType.MAT_SetGrid);
                     // Names are numbered from 1, "1.<gridName>", while the button index stays
                     // zero-based.
-                    COMnames[CGrid] = (CGrid + 1) + "." + GridManager.mGridList[CGrid].gridName;
+                    buttonNames[CGrid] = (CGrid + 1) + "." + GridManager.mGridList[CGrid].gridName;
                 }
 				break;
 			case EMenuType.MT_Communication:
@@ -200,16 +200,16 @@ public class Menu : MonoBehaviour {
 			case EMenuType.MT_COMPort:
                 // Each port gets one MAT_COMs button; its name comes from the port list, so index
                 // N means port N.
-                COMnames = SerialPort.GetPortNames();
-                int numCOMs = COMnames.Length;
-                for (int CGrid = 0; CGrid < numCOMs; ++CGrid)
+                buttonNames = SerialPort.GetPortNames();
+                int numCOMs = buttonNames.Length;
+                for (int CPort = 0; CPort < numCOMs; ++CPort)
                 {
                     actionList.Add(MenuButton.EMenuActionType.MAT_COMs);
                 }
                 break;
 		}
 
-		InitialiseActions (x,y, actionList, style,COMnames);
+		InitialiseActions (x,y, actionList, style,buttonNames);
 	}
 	
 	void Start () {

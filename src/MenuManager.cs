@@ -147,8 +147,8 @@ public class MenuManager : MonoBehaviour
 
 	public void PerformAction(Menu menu, int buttonID)
 	{
-		int mouseX = 0;
-		int mouseY = 0;
+		int menuX = 0;
+		int menuY = 0;
 
 		// A click on the tab bar starts a new menu chain, while a click in a popup keeps its
 		// parents open.
@@ -163,7 +163,7 @@ public class MenuManager : MonoBehaviour
 
 		// Read after the stack is trimmed, so the menu must still exist; CloseMenuTo never
 		// destroys the menu that was clicked.
-		menu.GetButtonXY(buttonID, ref mouseX, ref mouseY);
+		menu.GetButtonXY(buttonID, ref menuX, ref menuY);
 		MenuButton.EMenuActionType action = menu.GetButtonAction(buttonID);
 		switch (action)
 		{
@@ -173,15 +173,15 @@ public class MenuManager : MonoBehaviour
 				break;
 
 			case MenuButton.EMenuActionType.MAT_File:
-				AddNewMenu(mouseX, mouseY, Menu.EMenuType.MT_File);
+				AddNewMenu(menuX, menuY, Menu.EMenuType.MT_File);
 				break;
 
 			case MenuButton.EMenuActionType.MAT_View:
-				AddNewMenu(mouseX, mouseY, Menu.EMenuType.MT_View);
+				AddNewMenu(menuX, menuY, Menu.EMenuType.MT_View);
 				break;
 
 			case MenuButton.EMenuActionType.MAT_Options:
-				AddNewMenu(mouseX, mouseY, Menu.EMenuType.MT_Options);
+				AddNewMenu(menuX, menuY, Menu.EMenuType.MT_Options);
 				break;
 
 			case MenuButton.EMenuActionType.MAT_About:
@@ -195,7 +195,7 @@ public class MenuManager : MonoBehaviour
 				break;
 
 			case MenuButton.EMenuActionType.MAT_GridSelection:
-				AddNewMenu(mouseX, mouseY, Menu.EMenuType.MT_GridSelection);
+				AddNewMenu(menuX, menuY, Menu.EMenuType.MT_GridSelection);
 				break;
 
 			case MenuButton.EMenuActionType.MAT_DataLogging:
@@ -214,11 +214,11 @@ public class MenuManager : MonoBehaviour
 				break;
 
 			case MenuButton.EMenuActionType.MAT_Mode:
-				AddNewMenu(mouseX, mouseY, Menu.EMenuType.MT_Mode);
+				AddNewMenu(menuX, menuY, Menu.EMenuType.MT_Mode);
 				break;
 
 			case MenuButton.EMenuActionType.MAT_Communication:
-				AddNewMenu(mouseX, mouseY, Menu.EMenuType.MT_Communication);
+				AddNewMenu(menuX, menuY, Menu.EMenuType.MT_Communication);
 				break;
 
 			case MenuButton.EMenuActionType.MAT_Save:
@@ -300,7 +300,7 @@ public class MenuManager : MonoBehaviour
 				break;
 
 			case MenuButton.EMenuActionType.MAT_SelectCOMPort:
-				AddNewMenu(mouseX, mouseY, Menu.EMenuType.MT_COMPort);
+				AddNewMenu(menuX, menuY, Menu.EMenuType.MT_COMPort);
 
 				break;
 

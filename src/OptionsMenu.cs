@@ -79,18 +79,18 @@ public class OptionsMenu : DragMenu {
                         pInputStats[i] = value;
                     }
                     GUILayout.Label(pStats[i].ToString());
-                    ushort temp;
+                    ushort parsed;
 
                     if (GUILayout.Button("Set", GUILayout.Width(40)))
                     {
                         // Text that does not parse as 0..65535 is ignored, with no message shown.
-                        if (ushort.TryParse(pInputStats[i], out temp))
+                        if (ushort.TryParse(pInputStats[i], out parsed))
                         {
                             // The value is clamped to the range: with min 10 and max 500, entering
                             // 900 stores 500 and entering 3 stores 10.
-                            if (temp > pECUvars[i].maxValue) { temp = pECUvars[i].maxValue; }
-                            else if (temp < pECUvars[i].minValue) { temp = pECUvars[i].minValue; }
-                            pStats[i] = temp;
+                            if (parsed > pECUvars[i].maxValue) { parsed = pECUvars[i].maxValue; }
+                            else if (parsed < pECUvars[i].minValue) { parsed = pECUvars[i].minValue; }
+                            pStats[i] = parsed;
                             GridFlags.gridDataChanged = true;
                         }
                     }

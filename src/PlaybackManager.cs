@@ -38,9 +38,9 @@ public class PlaybackManager : MonoBehaviour
 		// length from this array.
 		mpDataStreams = new VelroTroLiveDataStream_001[3];
 		mpLineRenderers = new LineRenderer[mpDataStreams.Length];
-		mpStyles = new GUIStyle[mpDataStreams.Length];
-		mpStyles2 = new GUIStyle[mpDataStreams.Length];
-		mpStyles3 = new GUIStyle[mpDataStreams.Length];
+		mpRangeStyles = new GUIStyle[mpDataStreams.Length];
+		mpValueStyles = new GUIStyle[mpDataStreams.Length];
+		mpSwatchStyles = new GUIStyle[mpDataStreams.Length];
 		
 		for (int i = 0; i < mpLineRenderers.Length; ++i)
 		{
@@ -64,27 +64,27 @@ public class PlaybackManager : MonoBehaviour
 			}
 		}
 
-		for (int i = 0; i < mpStyles.Length; ++i)
+		for (int i = 0; i < mpRangeStyles.Length; ++i)
 		{
-			mpStyles[i] = new GUIStyle();
-			mpStyles[i].normal.textColor = pTempColor[i];
-			mpStyles[i].fontSize = 20;
-			mpStyles[i].alignment = TextAnchor.MiddleRight;
+			mpRangeStyles[i] = new GUIStyle();
+			mpRangeStyles[i].normal.textColor = pChannelColours[i];
+			mpRangeStyles[i].fontSize = 20;
+			mpRangeStyles[i].alignment = TextAnchor.MiddleRight;
 
-			mpStyles2[i] = new GUIStyle();
-			mpStyles2[i].normal.textColor = pTempColor[i];
-			mpStyles2[i].fontSize = 20;
-			mpStyles2[i].alignment = TextAnchor.MiddleLeft;
+			mpValueStyles[i] = new GUIStyle();
+			mpValueStyles[i].normal.textColor = pChannelColours[i];
+			mpValueStyles[i].fontSize = 20;
+			mpValueStyles[i].alignment = TextAnchor.MiddleLeft;
 
 			// A 1x1 texture in the channel's colour is used as a colour swatch beside each channel
 			// button.
 			Texture2D background = new Texture2D(1, 1);
-			background.SetPixel(0, 0, pTempColor[i]);
+			background.SetPixel(0, 0, pChannelColours[i]);
 			background.Apply();
 			
-			mpStyles3[i] = new GUIStyle();
-			mpStyles3[i].normal.background = background;
-			mpStyles3[i].alignment = TextAnchor.MiddleLeft;
+			mpSwatchStyles[i] = new GUIStyle();
+			mpSwatchStyles[i].normal.background = background;
+			mpSwatchStyles[i].alignment = TextAnchor.MiddleLeft;
 		}
 	}
 
@@ -296,17 +296,17 @@ public class PlaybackManager : MonoBehaviour
 					dropDownGridInt = -1;
 				}
 
-				GUI.Box(new Rect(102, 80+(i*40)+2, 16, 16), string.Empty, mpStyles3[i]);
+				GUI.Box(new Rect(102, 80+(i*40)+2, 16, 16), string.Empty, mpSwatchStyles[i]);
 			}
 			else
 			{
 				// Value labels are drawn only once the stream has at least one item.
 				if (VelroTroLiveDataManager_001.GetLatestDataItemFromStream(mpDataStreams[i]) != null)
 				{
-					GUI.Label(new Rect(mScreenMax.x + 10, (i * 25) + ((mScreenMax.y + mScreenMin.y) * 0.5f), 100, 20), VelroTroLiveDataManager_001.GetLatestDataItemFromStream(mpDataStreams[i]).liveDataValue.ToString() + " " + mpDataStreams[i].streamUnitString, mpStyles2[i]);
+					GUI.Label(new Rect(mScreenMax.x + 10, (i * 25) + ((mScreenMax.y + mScreenMin.y) * 0.5f), 100, 20), VelroTroLiveDataManager_001.GetLatestDataItemFromStream(mpDataStreams[i]).liveDataValue.ToString() + " " + mpDataStreams[i].streamUnitString, mpValueStyles[i]);
 					
-					GUI.Label(new Rect(mScreenMin.x - 110, (i * 25) + mScreenMin.y - ((mpDataStreams.Length - 1) * 25), 100, 20), mpDataStreams[i].min.ToString() + " " + mpDataStreams[i].streamUnitString, mpStyles[i]);
-					GUI.Label(new Rect(mScreenMin.x - 110, (i * 25) + mScreenMax.y, 100, 20), mpDataStreams[i].max.ToString() + " " + mpDataStreams[i].streamUnitString, mpStyles[i]);
+					GUI.Label(new Rect(mScreenMin.x - 110, (i * 25) + mScreenMin.y - ((mpDataStreams.Length - 1) * 25), 100, 20), mpDataStreams[i].min.ToString() + " " + mpDataStreams[i].streamUnitString, mpRangeStyles[i]);
+					GUI.Label(new Rect(mScreenMin.x - 110, (i * 25) + mScreenMax.y, 100, 20), mpDataStreams[i].max.ToString() + " " + mpDataStreams[i].streamUnitString, mpRangeStyles[i]);
 				}
 
 				if (GUI.Button(new Rect(100, 80 + (i * 40), 200, 20), mpDataStreams[i].streamName))
@@ -316,7 +316,7 @@ public class PlaybackManager : MonoBehaviour
 					dropDownGridInt = -1;
 				}
 
-				GUI.Box(new Rect(102, 80+(i*40)+2, 16, 16), string.Empty, mpStyles3[i]);
+				GUI.Box(new Rect(102, 80+(i*40)+2, 16, 16), string.Empty, mpSwatchStyles[i]);
 			}
 		}
 
@@ -339,7 +339,7 @@ public class PlaybackManager : MonoBehaviour
 				else
 				{
 					// The picker stays open if the chosen stream already feeds another channel.
-					if (CreatePlayback(VelroTroLiveDataManager_001.dataStreams[dropDownGridInt - 1], nPlayback, pTempColor[nPlayback]))
+					if (CreatePlayback(VelroTroLiveDataManager_001.dataStreams[dropDownGridInt - 1], nPlayback, pChannelColours[nPlayback]))
 					{
 						bShowing = false;
 					}
@@ -352,10 +352,10 @@ public class PlaybackManager : MonoBehaviour
 	/// <summary>
 	/// Four colours for three channels; LoadPrefs cycles with i % 4.
 	/// </summary>
-	protected static Color[] pTempColor = { Color.red, Color.green, Color.cyan, Color.white };
-	protected static GUIStyle[] mpStyles;
-	protected static GUIStyle[] mpStyles2;
-	protected static GUIStyle[] mpStyles3;
+	protected static Color[] pChannelColours = { Color.red, Color.green, Color.cyan, Color.white };
+	protected static GUIStyle[] mpRangeStyles;
+	protected static GUIStyle[] mpValueStyles;
+	protected static GUIStyle[] mpSwatchStyles;
 
 	private int nPlayback = 0;
 
@@ -490,7 +490,7 @@ public class PlaybackManager : MonoBehaviour
 				{
 					// A saved count above the channel count would index past the arrays; the catch
 					// ends loading there.
-					CreatePlayback(streamData, i, pTempColor[i % 4]);
+					CreatePlayback(streamData, i, pChannelColours[i % 4]);
 				}
 				catch (System.Exception)
 				{
@@ -512,8 +512,8 @@ public class PlaybackManager : MonoBehaviour
 		Debug.Log("*************************************");
 		// Clears keys up to the previously saved count before writing, so entries from an older,
 		// larger save do not linger.
-		int a = PlayerPrefs.GetInt("playbackNum");
-		for (int i = 0; i < a; ++i)
+		int savedCount = PlayerPrefs.GetInt("playbackNum");
+		for (int i = 0; i < savedCount; ++i)
 		{
 			PlayerPrefs.DeleteKey("playbackname" + i);
 			PlayerPrefs.DeleteKey("playbackred" + i);

@@ -275,7 +275,7 @@ public static class VelroTroLiveDataManager_001
 
         // This is a ushort, so after 65535 packets it wraps back to 0.
         liveDataPacketCount++;
-        float fValue = VelroTroRawValueConverter_001.InjectorDeadTimeRawToHuman(liveDataPacket.injectorDeadTime);
+        float deadTime = VelroTroRawValueConverter_001.InjectorDeadTimeRawToHuman(liveDataPacket.injectorDeadTime);
         float injPW = VelroTroRawValueConverter_001.FuelTimeRawToHuman(liveDataPacket.cylinderRequiredFuel);
         float currentRPM = VelroTroRawValueConverter_001.EngineSpeedRawToHuman(liveDataPacket.engineSpeed);
         // Milliseconds taken by two crankshaft revolutions. At 3000 RPM that is 50 rev/s and 2000
@@ -294,7 +294,7 @@ public static class VelroTroLiveDataManager_001
         }
         // Total opening time per cycle: the required fuel time plus the dead time, counted mult
         // times. With 5 ms fuel, 1 ms dead time and mult 2 this gives 7 ms.
-        float iPW = injPW + (fValue * mult);
+        float iPW = injPW + (deadTime * mult);
 
         // An injector can't stay open longer than one cycle, so the pulse is capped at revTime.
         // With the numbers above at 3000 RPM, 7 ms stays under 40 ms.
@@ -586,7 +586,7 @@ public static class VelroTroLiveDataManager_001
                     // Uses the uncapped sum again and then divides by mult, so the cap is revTime
                     // / mult rather than revTime. With 7 ms and mult 2 this gives 3.5 ms; at 3000
                     // RPM the cap is 20 ms.
-                    float injectorPulse = (injPW +( fValue * mult))/mult;
+                    float injectorPulse = (injPW +( deadTime * mult))/mult;
                     if (injectorPulse > revTime / mult)
                         injectorPulse = revTime / mult;
                     ds.streamItems.Add(new VelroTroLiveDataStreamItem_001(injectorPulse,
@@ -690,9 +690,9 @@ public static class VelroTroLiveDataManager_001
                         break;
                     case LiveDataTypes.DynoRollerAccelTorque:
                         // 0.737562 converts newton metres to foot pounds.
-                        float _AccelTorque = node["ETA"].AsFloat * 0.737562f;
-                        ds.streamItems.Add(new VelroTroLiveDataStreamItem_001(_AccelTorque,
-                            (int)_AccelTorque,
+                        float accelTorque = node["ETA"].AsFloat * 0.737562f;
+                        ds.streamItems.Add(new VelroTroLiveDataStreamItem_001(accelTorque,
+                            (int)accelTorque,
                             timeStamp));
                         break;
                     case LiveDataTypes.DynoRollerSpeed:
@@ -743,9 +743,9 @@ public static class VelroTroLiveDataManager_001
                         break;
                     case LiveDataTypes.DynoRollerTorque:
                         // Newton metres to foot pounds, so 100 Nm becomes about 73.8 ft lb.
-                        float _torque2 = node["ETS"].AsFloat * 0.737562f;
-                        ds.streamItems.Add(new VelroTroLiveDataStreamItem_001(_torque2,
-                            (int)_torque2,
+                        float staticTorque = node["ETS"].AsFloat * 0.737562f;
+                        ds.streamItems.Add(new VelroTroLiveDataStreamItem_001(staticTorque,
+                            (int)staticTorque,
                         timeStamp));
                         break;
                     case LiveDataTypes.DynoRollerTorqueAveraged:
@@ -885,30 +885,30 @@ public static class VelroTroLiveDataManager_001
         // if no log path then create one and ensure it doesn't write over a previous log
         if (logPath == string.Empty)
         {
-            string _extension = ".csv";
+            string extension = ".csv";
 
-            string _path = GridFlags.appDirectory + "//log//";
+            string folder = GridFlags.appDirectory + "//log//";
 
-            if (!System.IO.Directory.Exists(_path))
+            if (!System.IO.Directory.Exists(folder))
             {
-                System.IO.Directory.CreateDirectory(_path);
+                System.IO.Directory.CreateDirectory(folder);
             }
 
             // The base name is day.month.year without zero padding. Later logs on the same day get
             // (0), (1) and so on.
-            string _var = _path + DateTime.Now.Day.ToString() + "." + DateTime.Now.Month.ToString() + "." + DateTime.Now.Year.ToString();
+            string basePath = folder + DateTime.Now.Day.ToString() + "." + DateTime.Now.Month.ToString() + "." + DateTime.Now.Year.ToString();
             int count = 0;
 
             // loop through till no log exists
-            string loop = _var + _extension;
-            while (System.IO.File.Exists(loop))
+            string path = basePath + extension;
+            while (System.IO.File.Exists(path))
             {
-                loop = _var + "(" + count.ToString() + ")" + _extension;
+                path = basePath + "(" + count.ToString() + ")" + extension;
                 count++;
             }
             // The path is kept for the rest of the session, so later calls append to the same
             // file.
-            logPath = loop;
+            logPath = path;
         }
 
         // log does not exist yet and has data
@@ -916,16 +916,16 @@ public static class VelroTroLiveDataManager_001
         {
             UnityEngine.Debug.Log("SaveLogData: Trigger new log file.");
             // write headers
-            string str = "Time (s), ";
+            string header = "Time (s), ";
             foreach (VelroTroLiveDataStream_001 ds in dataStreams)
             {
                 // Column order is the dataStreams order, the same as CreateLogString. Streams
                 // added after the header is written have no heading.
-                str = str + ds.streamName + "(" + ds.streamUnitString + "), ";
+                header = header + ds.streamName + "(" + ds.streamUnitString + "), ";
             }
             try
             {
-                System.IO.File.WriteAllText(logPath, str + "\n");
+                System.IO.File.WriteAllText(logPath, header + "\n");
             }
             catch
             {
