@@ -38,8 +38,8 @@ public class MenuIcons : MonoBehaviour {
         {
             System.DateTime date = System.DateTime.Now;
 
-            // DateTime ticks are 100 ns each, so 10000 * 300 ticks is 300 ms between flash steps.
-            if((date.Ticks - flashTimer) > (10000 * flashTimeMs)) //10000 ticks per ms
+            // The flash steps every flashTimeMs, 300 ms.
+            if((date.Ticks - flashTimer) > (System.TimeSpan.TicksPerMillisecond * flashTimeMs))
             {
                 flashTimer = System.DateTime.Now.Ticks;
                 flashOn = !flashOn;

@@ -350,7 +350,7 @@ public class PlaybackManager : MonoBehaviour
 		}
 	}
 	/// <summary>
-	/// Four colours for three channels; LoadPrefs cycles with i % 4.
+	/// Four colours for three channels; LoadPrefs cycles through them.
 	/// </summary>
 	protected static Color[] pChannelColours = { Color.red, Color.green, Color.cyan, Color.white };
 	protected static GUIStyle[] mpRangeStyles;
@@ -490,7 +490,7 @@ public class PlaybackManager : MonoBehaviour
 				{
 					// A saved count above the channel count would index past the arrays; the catch
 					// ends loading there.
-					CreatePlayback(streamData, i, pChannelColours[i % 4]);
+					CreatePlayback(streamData, i, pChannelColours[i % pChannelColours.Length]);
 				}
 				catch (System.Exception)
 				{

@@ -131,8 +131,8 @@ public static class UIManager
 				// it stays within 0 to 0.95.
 				camDist -= mouseScroll;
 				//Limit the camDistance to max and min
-				if (camDist > 200)
-					camDist = 200;
+				if (camDist > camDistMax)
+					camDist = camDistMax;
 				else if (camDist < 10)
 					camDist = 10;
 				
