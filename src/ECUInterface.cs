@@ -356,11 +356,6 @@ public class VelroTroECUInterface_001
                         foreach (byte num in eeprom)
                             sum += num;
 
-
-
-                    }
-                    if (serialRxBufferPosition == 2048)
-                    {
                         // The image is decoded only when its size is right; the version mismatch
                         // is only logged.
                         ConfigurationDataLayout_001 configData = (ConfigurationDataLayout_001)VelroTroInteropServices.BytesToStruct(eeprom, typeof(ConfigurationDataLayout_001));
